@@ -1,0 +1,11 @@
+using Brametra.DataAccess.Common;
+
+namespace Brametra.DataAccess.CSV
+{
+    internal class CsvItemId : BrametraItemId
+    {
+        internal CsvItemId()
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace NDesk.Options
+{
+    /// <summary>
+    /// Whether an option takes no value, may take one, or must take one.
+    /// </summary>
+    public enum OptionValueType {
+        None,
+        Optional,
+        Required,
+    }
+
+    public delegate void OptionAction<TKey, TValue> (TKey key, TValue value);
+}
