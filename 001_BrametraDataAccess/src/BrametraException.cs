@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 
-namespace Brametra.DataAccess
+namespace Brametra.DataAccess.Common
 {
     /// <summary>
     /// Base exception for the layer, with an optional error code.

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 
-namespace Brametra.DataAccess
+namespace Brametra.DataAccess.Common
 {
     [Obfuscation(Exclude = true)]
     public class BrametraNetworkOutageException : BrametraException

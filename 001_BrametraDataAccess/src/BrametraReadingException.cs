@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 
-namespace Brametra.DataAccess
+namespace Brametra.DataAccess.Common
 {
     /// <summary>
     /// Exception type for read errors, with the same constructors and message fallback as its base.

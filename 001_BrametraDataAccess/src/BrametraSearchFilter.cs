@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using System.Linq;
+using Brametra.DataAccess.Common;
 
 namespace Brametra.DataAccess
 {

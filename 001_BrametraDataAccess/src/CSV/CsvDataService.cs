@@ -221,7 +221,7 @@ namespace Brametra.DataAccess.CSV
         public override void Stop()
         {
             // Останавливать нам нечего
-            throw new NotImplementedException();
+            _stop = true;
         }
 
         #endregion Start&Stop
@@ -395,7 +395,7 @@ namespace Brametra.DataAccess.CSV
 
         internal override BrametraFindItemsResults<BrametraItem> FindItems(BrametraFolderId parentFolderId, BrametraSimpleSearchFilter simpleSearchFilter, BrametraItemView view)
         {
-            throw new NotImplementedException();
+            return FindItems(parentFolderId, (BrametraSearchFilter)null, view);
         }
 
 

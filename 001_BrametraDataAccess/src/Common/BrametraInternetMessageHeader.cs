@@ -66,6 +66,24 @@ namespace Brametra.DataAccess.Common
 
         #endregion
 
+        #region BrametraComplexProperty Members
+
+        internal override void LoadFromXmlNode(System.Xml.XmlNode node)
+        {
+            // The element holds the "Name: Value" form that ToString writes.
+            string text = node.InnerText;
+            int colonIndex = text.IndexOf(':');
+            this.name = colonIndex == -1 ? text : text.Substring(0, colonIndex);
+            this.value = colonIndex == -1 || colonIndex + 2 > text.Length ? "" : text.Substring(colonIndex + 2);
+        }
+
+        internal override string SaveToXml(string xmlElementName)
+        {
+            return BrametraWrappedStringPropertyDefinition.SaveToXml(xmlElementName, ToString());
+        }
+
+        #endregion
+
         #region ICloneable Members
 
         public object Clone()

@@ -5,5 +5,14 @@ namespace Brametra.DataAccess.Common
 	/// </summary>
 	public class BrametraItemId : BrametraComplexProperty
 	{
+        internal override void LoadFromXmlNode(System.Xml.XmlNode node)
+        {
+            // Only the data service that made an id can rebuild it, so the marker reads nothing.
+        }
+
+        internal override string SaveToXml(string xmlElementName)
+        {
+            return BrametraPropertyDefinition.SaveToXml(xmlElementName, ToString());
+        }
     }
 }

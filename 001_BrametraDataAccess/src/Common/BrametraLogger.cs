@@ -11,7 +11,7 @@ namespace Brametra.DataAccess.Common
     {
         private const int maxDaysStoreLogs = 7;
 
-        public enum LoggingLevel { DEBUG = 0, INFO = 1, WARNING = 2, ERROR = 3 };
+        public enum LoggingLevel { DEBUG = 0, INFO = 1, WARNING = 2, ERROR = 3, NONE = 4 };
         private int taskID_;
         private string sourceType_;
         private string fileName_ = null;

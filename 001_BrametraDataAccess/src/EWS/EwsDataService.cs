@@ -581,7 +581,7 @@ namespace Brametra.DataAccess.EWS
                 if (ewsClient_.ExchangeService.RequestedServerVersion >= ExchangeVersion.Exchange2013)
                 {
                     HashSet<string> emailAddresses = new HashSet<string>();
-                    foreach (SearchableMailbox mailbox in ewsClient_.GetSearchableMailboxes().SearchableMailboxes)
+                    foreach (SearchableMailbox mailbox in ewsClient_.GetSearchableMailboxes(null, false).SearchableMailboxes)
                     {
                         if (!emailAddresses.Contains(mailbox.SmtpAddress))
                         {
@@ -2129,6 +2129,57 @@ namespace Brametra.DataAccess.EWS
             if (ids.Count > 0)
             {
                 LoadAttachments(allAttachmentsMap, ids, 3);
+            }
+        }
+
+        /// <summary>
+        /// Loads the given attachments on the calling thread. Ids that fail with a transient or
+        /// throttling error are tried again, at most attempts times in all; other failures are
+        /// logged and leave the attachment as it was.
+        /// </summary>
+        private void LoadAttachments(Dictionary<string, BrametraAttachment> attachmentsMap, List<string> ids, int attempts)
+        {
+            List<string> idsToRetry = new List<string>();
+            ServiceResponseCollection<GetAttachmentResponse> responses = null;
+            try
+            {
+                responses = ewsClient_.GetAttachments(ids.ToArray(), null, null);
+            }
+            catch (BrametraServerBusyException)
+            {
+                if (attempts <= 1)
+                {
+                    throw;
+                }
+
+                LoadAttachments(attachmentsMap, ids, attempts - 1);
+                return;
+            }
+
+            for (int i = 0; i < responses.Count; i++)
+            {
+                GetAttachmentResponse attachmentResponse = responses[i];
+                if (attachmentResponse.Result == ServiceResult.Success)
+                {
+                    UpdateAttachment(attachmentsMap, new EwsDownloadAttachmentResponse(ids[i], attachmentResponse.Attachment,
+                        attachmentResponse.ErrorMessage, attachmentResponse.ErrorCode));
+                }
+                else if (attempts > 1 && (attachmentResponse.ErrorCode == ServiceError.ErrorServerBusy
+                    || (int)attachmentResponse.ErrorCode == 0x106 || (int)attachmentResponse.ErrorCode == 0x107
+                    || (int)attachmentResponse.ErrorCode == 0x1BE || (int)attachmentResponse.ErrorCode == 0x135))
+                {
+                    idsToRetry.Add(ids[i]);
+                }
+                else
+                {
+                    Logger.LogWarning(string.Format("Cannot load the attachment {0}: {1} - {2}", ids[i],
+                        attachmentResponse.ErrorCode, attachmentResponse.ErrorMessage));
+                }
+            }
+
+            if (idsToRetry.Count > 0)
+            {
+                LoadAttachments(attachmentsMap, idsToRetry, attempts - 1);
             }
         }
 

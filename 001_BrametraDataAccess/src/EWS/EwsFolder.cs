@@ -189,7 +189,7 @@ namespace Brametra.DataAccess.EWS
         /// stays null, so Id is built from the wrapped folder.
         /// </summary>
         internal EwsFolder(EwsDataService dataService, Microsoft.Exchange.WebServices.Data.Folder folder)
-            : this(dataService, null)
+            : this(dataService, (BrametraFolderId)null)
         {
             folder_ = folder;
         }

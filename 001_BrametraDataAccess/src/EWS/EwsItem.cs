@@ -102,7 +102,7 @@ namespace Brametra.DataAccess.EWS
                                                 PropertyBag[key] = (BrametraIconIndex)extProp.Value;
                                                 break;
                                             case "NoteColor":
-                                                PropertyBag[key] = (BrametraNoteColor)extProp.Value;
+                                                PropertyBag[key] = (BrametraStickyNoteColor)extProp.Value;
                                                 break;
                                             case "RecurrenceType":
                                                 PropertyBag[key] = (BrametraRecurrenceType)extProp.Value;
@@ -459,9 +459,22 @@ namespace Brametra.DataAccess.EWS
             return false;
         }
 
+        public override void CopyAllPropertiesTo(BrametraItem item)
+        {
+            CopyAllPropertiesTo(item.PropertyBag);
+        }
+
         public override void CopyAllPropertiesFrom(BrametraItem item)
         {
             item.CopyAllPropertiesTo(PropertyBag);
+        }
+
+        public override void CopyAllPropertiesFrom(BrametraPropertyBag brametraPropertyBag)
+        {
+            foreach (KeyValuePair<BrametraPropertyDefinition, object> kv in brametraPropertyBag.Properties)
+            {
+                PropertyBag[kv.Key] = kv.Value;
+            }
         }
 
         public override void CopyAllAttachmentsTo(BrametraItem item)

@@ -1599,6 +1599,16 @@ namespace Brametra.DataAccess.EWS
                 occurrenceInfo.End, occurrenceInfo.OriginalStart);
         }
 
+        /// <summary>
+        /// Reverse of the overload above. EWS offers no way to build an occurrence on the client
+        /// (occurrences are only read from the server), so this always throws, like any other
+        /// value TranslateBrametraObject cannot express.
+        /// </summary>
+        internal static OccurrenceInfo TranslateOccurrenceInfo(BrametraOccurrenceInfo occurrenceInfo)
+        {
+            throw new NotSupportedException("Object type: " + typeof(BrametraOccurrenceInfo).ToString());
+        }
+
         internal static BrametraDeletedOccurrenceInfoCollection TranslateDeletedOccurrenceInfoCollection(DeletedOccurrenceInfoCollection occurrenceInfoCollection)
         {
             BrametraDeletedOccurrenceInfoCollection eoc = new BrametraDeletedOccurrenceInfoCollection();

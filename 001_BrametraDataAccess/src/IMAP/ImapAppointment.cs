@@ -207,7 +207,7 @@ namespace Brametra.DataAccess.IMAP
         /// New appointment with no source email, marked with the appointment item class.
         /// </summary>
         public ImapAppointment(ImapDataService dataService)
-            : base(dataService, null)
+            : base(dataService, (Email)null)
         {
             this.ItemClass = "IPM.Appointment";
         }

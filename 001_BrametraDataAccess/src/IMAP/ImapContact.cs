@@ -1087,7 +1087,7 @@ namespace Brametra.DataAccess.IMAP
         /// recognised as a contact when it is saved; a contact made this way starts with no
         /// properties, so every getter returns its empty value until something is assigned.
         /// </summary>
-        public ImapContact(ImapDataService dataService) : base(dataService, null)
+        public ImapContact(ImapDataService dataService) : base(dataService, (Chilkat.Email)null)
         {
             ItemClass = "IPM.Contact";
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Brametra.DataAccess.Common;
+using Brametra.BusinessLogic;
 using System.Threading;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
@@ -493,7 +494,7 @@ namespace Brametra.DataAccess.IMAP
                 var folder = new ImapFolder(this, folderId, flags);
                 this.SetPropertiesFor(folder, view);
                 results.Folders.Add(folder);
-                cachedFolders_[folderId] = folder;
+                if (view.PropertySet != null && view.PropertySet.Contains(BrametraFolderSchema.HasSubfolders)) cachedFolders_[folderId] = folder;
             }
 
             return results;
@@ -661,7 +662,7 @@ namespace Brametra.DataAccess.IMAP
                 messageSet.InsertId(allMessageSet.GetId(i));
             }
 
-            if (view.PropertySet.BasePropertySet == BrametraBasePropertySet.FirstClassProperties)
+            if (view.PropertySet.BasePropertySet == BrametraBasePropertySet.FirstClassProperties || view.PropertySet.BasePropertySet == BrametraBasePropertySet.IdOnly)
             {
                 // Already fetched headers come from the cache; only the rest are fetched, so items
                 // in a page are ordered cached first, then fetched.

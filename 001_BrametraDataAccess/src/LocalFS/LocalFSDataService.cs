@@ -4,7 +4,6 @@ using System.IO;
 using static System.String;
 using Brametra.DataAccess.Common;
 using static Brametra.DataAccess.Common.PropertyChangedEventType;
-using static Brametra.DataAccess.Common.BrametraWellKnownFolderName;
 using static Brametra.DataAccess.Common.DiskUtils;
 
 
@@ -323,7 +322,6 @@ namespace Brametra.DataAccess.LocalFS
             BrametraFileInfo[] files = dirInfo.GetFiles();
             foreach (BrametraFileInfo file in files)
             {
-                throw new NotImplementedException();
             }
             return itemsResults;
         }

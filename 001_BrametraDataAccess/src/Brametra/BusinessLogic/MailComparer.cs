@@ -257,10 +257,10 @@ namespace Brametra.BusinessLogic
 			}
 			else if (pd == BrametraStickyNoteSchema.NoteColor)
 			{
-				var noteColor = item.GetProperty(pd) as BrametraNoteColor?;
+				var noteColor = item.GetProperty(pd) as BrametraStickyNoteColor?;
 				// A yellow sticky note counts as default; likewise a position of 0 and a width or
 				// height of 100.
-				return noteColor == null || noteColor.Value == BrametraNoteColor.Yellow;
+				return noteColor == null || noteColor.Value == BrametraStickyNoteColor.Yellow;
 			}
 			else if (pd == BrametraStickyNoteSchema.NoteX || pd == BrametraStickyNoteSchema.NoteY)
 			{

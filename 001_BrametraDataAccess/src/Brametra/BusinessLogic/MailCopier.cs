@@ -625,7 +625,7 @@ namespace Brametra.BusinessLogic
             
             foreach (Group group in groups)
             {
-                List<UserMailbox> members = ps_executor.GetGroupMembers(group);
+                Collection<UserMailbox> members = ps_executor.GetGroupMembers(group);
                 foreach (UserMailbox member in members)
                 {
                     if (!insertedSmtpAddresses.Contains(member.SmtpAddress))
@@ -646,7 +646,7 @@ namespace Brametra.BusinessLogic
             
             foreach (Group group in groups)
             {
-                List<UserMailbox> members = graphClient.GetGroupMembers(group);
+                Collection<UserMailbox> members = graphClient.GetGroupMembers(group);
                 foreach (UserMailbox member in members)
                 {
                     if (!insertedSmtpAddresses.Contains(member.SmtpAddress))

@@ -8,7 +8,7 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms
     /// Builds vCard 3.0 text from one contact; each instance appends to a single buffer, so Convert
     /// is meant to be called once per instance.
     /// </summary>
-    class ContactTovCard
+    class ContactTovCard : vCardSimple
     {
         IBrametraContact contact_;
         /// <summary>

@@ -178,7 +178,7 @@ namespace Brametra.UI.ConsoleApp
 			download_public_folders_ = false;
 
 			bool show_help = false;
-			NDesk.Options.OptionSet p = new NDesk.Options.OptionSet()
+			Mono.Options.OptionSet p = new Mono.Options.OptionSet()
 				.Add<int>("task_number=", "the task number. This must be integer.",
 					 v => task_number_ = v)
 
@@ -287,7 +287,7 @@ namespace Brametra.UI.ConsoleApp
 			{
 				rest = p.Parse(args);
 			}
-			catch (NDesk.Options.OptionException e)
+			catch (Mono.Options.OptionException e)
 			{
 				Console.Write("ConsoleApp: ");
 				Console.WriteLine(e.Message);
@@ -1009,7 +1009,7 @@ namespace Brametra.UI.ConsoleApp
 			return true;
 		}
 
-		static void ShowHelp(NDesk.Options.OptionSet p)
+		static void ShowHelp(Mono.Options.OptionSet p)
 		{
 			Console.WriteLine("Usage: ConsoleApp SOURCE_OPTIONS DESTINATION_OPTIONS");
 			Console.WriteLine();

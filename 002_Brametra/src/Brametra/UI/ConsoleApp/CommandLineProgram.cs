@@ -177,7 +177,7 @@ namespace Brametra.UI.ConsoleApp
 				mSelectedMailboxes.Clear();
 
 				mCopier = new MailCopier(mTaskNumber, string.Format("Task: {0}", mTaskNumber), "",
-					BrametraLogger.LoggingLevel.Info, "", "", "", true);
+					BrametraLogger.LoggingLevel.INFO, "", "", "", true);
 				mCopier.ConnectToSource(sourceConfig, null, false);
 				Collection<UserMailbox> mailboxes;
 				List<Group> groups;
@@ -208,7 +208,7 @@ namespace Brametra.UI.ConsoleApp
 				if (mCopier == null)
 				{
 					mCopier = new MailCopier(mTaskNumber, string.Format("Task: {0}", mTaskNumber), mLogDir,
-						destConfig.EnableSessionLog ? BrametraLogger.LoggingLevel.Info : BrametraLogger.LoggingLevel.Off,
+						destConfig.EnableSessionLog ? BrametraLogger.LoggingLevel.INFO : BrametraLogger.LoggingLevel.NONE,
 						"", "", "", true);
 					mCopier.ConnectToSource(sourceConfig, OnConnectProgress, false);
 				}

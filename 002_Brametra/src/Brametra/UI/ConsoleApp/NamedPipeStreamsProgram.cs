@@ -359,7 +359,7 @@ namespace Brametra.UI.ConsoleApp {
       // These defaults apply to any value set before a parse failure. With no log_level match the
       // level stays LOG_NONE, and that turns on EnableSessionLog below.
       logsDir = "";
-      level = BrametraLogger.LoggingLevel.LOG_NONE;
+      level = BrametraLogger.LoggingLevel.NONE;
       skipUndocumentedFolders = true;
       // The process id is the fallback task id if task_id is absent or unparsable.
       taskID = Process.GetCurrentProcess().Id;
@@ -384,9 +384,9 @@ namespace Brametra.UI.ConsoleApp {
         isRunTime = Boolean.Parse(paramsNode.SelectSingleNode("is_run_time").InnerText);
         // Any unrecognised level text, including "DEBUG" or "", leaves the level at LOG_NONE.
         switch (loggingLevel) {
-          case "ERROR": level = BrametraLogger.LoggingLevel.LOG_ERROR; break;
-          case "WARNING": level = BrametraLogger.LoggingLevel.LOG_WARNING; break;
-          case "INFO": level = BrametraLogger.LoggingLevel.LOG_INFO; break;
+          case "ERROR": level = BrametraLogger.LoggingLevel.ERROR; break;
+          case "WARNING": level = BrametraLogger.LoggingLevel.WARNING; break;
+          case "INFO": level = BrametraLogger.LoggingLevel.INFO; break;
         }
         XmlNode sourceNode = paramsNode.SelectSingleNode("source_config");
         string type = sourceNode.SelectSingleNode("type").InnerText;
@@ -414,7 +414,7 @@ namespace Brametra.UI.ConsoleApp {
       } catch {
         SendErrorAndThrow("Bad params");
       }
-      if (config != null && level == BrametraLogger.LoggingLevel.LOG_NONE) {
+      if (config != null && level == BrametraLogger.LoggingLevel.NONE) {
         config.EnableSessionLog = true;
       }
       return config;
@@ -714,9 +714,9 @@ namespace Brametra.UI.ConsoleApp {
       string status = "";
       // Any status other than the three listed is sent as an empty status element.
       switch (notification.Status) {
-        case MailboxResultStatus.ERROR: status = "error"; break;
-        case MailboxResultStatus.WARNING: status = "warning"; break;
-        case MailboxResultStatus.INFO: status = "info"; break;
+        case MailboxResultStatus.Error: status = "error"; break;
+        case MailboxResultStatus.Warning: status = "warning"; break;
+        case MailboxResultStatus.Info: status = "info"; break;
       }
       XmlElement notificationNode = CreateXmlElement("notification");
       notificationNode.AppendChild(CreateXmlElement("status", status));
