@@ -322,6 +322,7 @@ namespace Microsoft.Exchange.WebServices.Data
                     continue;
                 }
 
+                folder.PropertyBag.Requested.Add(schemaProperty);
                 object value = FolderValue(session, mailbox, record, schemaProperty);
                 if (value != null)
                 {
@@ -567,6 +568,7 @@ namespace Microsoft.Exchange.WebServices.Data
                         continue;
                     }
 
+                    item.PropertyBag.Requested.Add(schemaProperty);
                     object value = SchemaValue(mailbox, record, item, schemaProperty, parentPath);
                     if (value != null)
                     {

@@ -15,6 +15,9 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public Dictionary<PropertyDefinition, object> Properties { get { return properties_; } }
 
+        /// <summary>Properties a load asked for; one the server has no value for reads as its default.</summary>
+        internal HashSet<PropertyDefinition> Requested { get; } = new HashSet<PropertyDefinition>();
+
         internal PropertyBag()
         {
         }
@@ -97,7 +100,7 @@ namespace Microsoft.Exchange.WebServices.Data
                 return (T)created;
             }
 
-            if (IsNew)
+            if (IsNew || propertyBag_.Requested.Contains(propertyDefinition))
             {
                 return default(T);
             }

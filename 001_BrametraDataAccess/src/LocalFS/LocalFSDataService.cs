@@ -203,7 +203,7 @@ namespace Brametra.DataAccess.LocalFS
         /// </summary>
         private string ExtractFolderDisplayName(String fullName)
         {
-            int idx = fullName.LastIndexOf('\\');
+            int idx = fullName.LastIndexOf(Path.DirectorySeparatorChar);
             if (idx == -1) return fullName;
             return fullName.Substring(idx + 1, fullName.Length - idx - 1);
         }

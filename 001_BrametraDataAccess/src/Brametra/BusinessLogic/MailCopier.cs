@@ -678,14 +678,14 @@ namespace Brametra.BusinessLogic
             sb.AppendLine("------------------------------");
             sb.AppendLine("Summary");
 
-            // destPstConfig comes from a cast to SingleFileConfig and can be null for other
-            // destination types. This method dereferences it throughout.
-            DumpDirectoryListingToLogFile(destPstConfig.FolderPath, _backupDirBeforeFilePath);
+            // destPstConfig comes from a cast to SingleFileConfig and is null for the other
+            // destination types, which need no per-mailbox file path.
+            DumpDirectoryListingToLogFile(destPstConfig?.FolderPath, _backupDirBeforeFilePath);
 
             try
             {
-                string _backupDir = destPstConfig.FolderPath;
-                string destFilePath = destPstConfig.FolderPath;
+                string _backupDir = destPstConfig?.FolderPath;
+                string destFilePath = destPstConfig?.FolderPath;
                 string smtpAddress = "";
 
                 Collection<BrametraMailbox> mailboxesToBackup = DetermineMailboxesToBackup(selectedMailboxes);
@@ -758,8 +758,8 @@ namespace Brametra.BusinessLogic
 
                         // FilePath is cleared per mailbox, so prevPath below is always empty and
                         // the rename branch does not run.
-                        destPstConfig.FilePath = null;
-                        destPstConfig.Username = string.IsNullOrEmpty(mailboxToBackup.Name) ? mailboxToBackup.SmtpAddress : mailboxToBackup.Name;
+                        destPstConfig?.FilePath = null;
+                        destPstConfig?.Username = string.IsNullOrEmpty(mailboxToBackup.Name) ? mailboxToBackup.SmtpAddress : mailboxToBackup.Name;
                         // For names with a backslash, the part after the last backslash is used.
                         // An SMTP address, when present, replaces it further on.
                         smtpAddress = StringUtils.GetLastPartOf(mailboxToBackup.Name, new char[] { '\\' });
@@ -802,8 +802,8 @@ namespace Brametra.BusinessLogic
                                 // gives no per-mailbox path.
                                 if (smtpAddress.Contains("@"))
                                 {
-                                    string prevPath = destPstConfig.FilePath;
-                                    destPstConfig.FilePath = Path.Combine(destFilePath, smtpAddress + destPstConfig.FileExtension);
+                                    string prevPath = destPstConfig?.FilePath;
+                                    destPstConfig?.FilePath = Path.Combine(destFilePath, smtpAddress + destPstConfig?.FileExtension);
 
                                     if (!string.IsNullOrEmpty(prevPath))
                                     {
@@ -824,18 +824,18 @@ namespace Brametra.BusinessLogic
                             // A rebuild left pending from an earlier run is restarted. The mailbox
                             // is put back on the queue by the rebuild manager, so continue skips
                             // copying it now.
-                            if (RebuildManager.HasFileToBeRebuilt(destPstConfig.FilePath))
+                            if (RebuildManager.HasFileToBeRebuilt(destPstConfig?.FilePath))
                             {
                                 string message = "The PST Rebuild did not complete successfully last time. It will be rebuilt again now.";
                                 logger_.LogDebug(message);
                                 SendProgress(message, false, "", false);
                                 RunResult.MailboxesResults.Last().Notifications.Add(new Notification(MailboxResultStatus.Info, message));
-                                RebuildManager.RebuildPST(mailboxToBackup, destPstConfig.FilePath);
+                                RebuildManager.RebuildPST(mailboxToBackup, destPstConfig?.FilePath);
                                 continue;
                             }
 
                             sb.AppendFormat("Source mailbox: {0}\n\n", mailboxToBackup.SmtpAddress);
-                            sb.AppendFormat("Destination path: {0}\n\n", destPstConfig.FilePath);
+                            sb.AppendFormat("Destination path: {0}\n\n", destPstConfig?.FilePath);
 
                             ClearCaches();
 
@@ -874,7 +874,7 @@ namespace Brametra.BusinessLogic
                             SendProgress(message, false, "", false);
                             // The mailbox is not counted as processed or failed here; it comes
                             // back through the queue after the rebuild.
-                            RebuildManager.RebuildPST(mailboxToBackup, destPstConfig.FilePath);
+                            RebuildManager.RebuildPST(mailboxToBackup, destPstConfig?.FilePath);
                         }
                         catch (Exception ex)
                         {
@@ -919,7 +919,7 @@ namespace Brametra.BusinessLogic
             }
             finally
             {
-                DumpDirectoryListingToLogFile(destPstConfig.FolderPath, _backupDirAfterFilePath);
+                DumpDirectoryListingToLogFile(destPstConfig?.FolderPath, _backupDirAfterFilePath);
                 FileUtils.DeleteTempDir();
             }
 
@@ -1059,7 +1059,7 @@ namespace Brametra.BusinessLogic
                     try
                     {
                         pstConfig = destConfig as PstConfig;
-                        DumpDirectoryListingToLogFile(pstConfig.FolderPath, _backupDirBeforeFilePath);
+                        DumpDirectoryListingToLogFile(pstConfig?.FolderPath, _backupDirBeforeFilePath);
 
                         while (true)
                         {
@@ -1074,8 +1074,7 @@ namespace Brametra.BusinessLogic
                                 }
 
                                 // pstConfig is null for non-PST destinations, so an empty path is
-                                // passed, and the DumpDirectoryListing call above already needs
-                                // pstConfig.
+                                // passed.
                                 if (RebuildManager.HasFileToBeRebuilt(pstConfig != null ? pstConfig.FilePath : ""))
                                 {
                                     string message = "The PST Rebuild did not complete successfully last time. It will be rebuilt again now.";
@@ -1131,7 +1130,7 @@ namespace Brametra.BusinessLogic
                     }
                     finally
                     {
-                        DumpDirectoryListingToLogFile(pstConfig.FolderPath, _backupDirAfterFilePath);
+                        DumpDirectoryListingToLogFile(pstConfig?.FolderPath, _backupDirAfterFilePath);
                         FileUtils.DeleteTempDir();
                     }
 
