@@ -678,7 +678,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         internal static DateTime ParseDate(JToken token)
         {
-            return ToUtc(DateTime.Parse((string)token, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind | DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal));
+            return ToUtc(DateTime.Parse((string)token, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal));
         }
 
         internal static DateTime ToUtc(DateTime value)

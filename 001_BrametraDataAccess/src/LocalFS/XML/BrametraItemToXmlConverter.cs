@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Linq;
 
 using Brametra.DataAccess.Common;
@@ -28,8 +29,9 @@ namespace Brametra.DataAccess.LocalFS.XML
         /// <returns></returns>
         public string Convert(BrametraItem item)
         {
-            // Attachment content must be flagged before serialising so it is embedded in the XML.
-            foreach(BrametraFileAttachment att in item.Attachments)
+            // File attachment content must be flagged before serialising so it is embedded in the XML;
+            // item attachments (an attached mail) write their item's properties.
+            foreach(BrametraFileAttachment att in item.Attachments.OfType<BrametraFileAttachment>())
             {
                 att.SaveContentToXml = true;
             }
