@@ -30,6 +30,32 @@ namespace Brametra.Tests
             get { return int.Parse(Environment.GetEnvironmentVariable("IMAP_PORT") ?? "14300"); }
         }
 
+        /// <summary>
+        /// Runs the action on a new thread, as the program's main thread: MailCopier and MailExaminer
+        /// name the thread they are created on, which a test runner's thread may not allow.
+        /// </summary>
+        internal static void OnNewThread(Action action)
+        {
+            Exception failure = null;
+            System.Threading.Thread thread = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception ex)
+                {
+                    failure = ex;
+                }
+            });
+            thread.Start();
+            thread.Join();
+            if (failure != null)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
+            }
+        }
+
         internal static string NewTempDir(string name)
         {
             string path = Path.Combine(Path.GetTempPath(), "brametra-tests", name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
