@@ -543,7 +543,7 @@ namespace Microsoft.Exchange.WebServices.Data
             Type underlying = Nullable.GetUnderlyingType(type) ?? type;
             if (underlying == typeof(string))
             {
-                return token.Type == JTokenType.String ? (string)token : token.ToString(Formatting.None);
+                return token.Type == JTokenType.String ? (string)token : token.ToString(Formatting.None, new JsonConverter[0]);
             }
 
             if (underlying == typeof(DateTime))

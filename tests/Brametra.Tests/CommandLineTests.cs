@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
+using System.Threading;
 
+using Brametra.BusinessLogic;
+using Brametra.DataAccess.Common;
 using Brametra.UI.ConsoleApp;
 using Xunit;
 
@@ -37,6 +43,211 @@ namespace Brametra.Tests
             Assert.Contains("--src_type=VALUE", output);
             Assert.Contains("REMARKS", output);
             Assert.Contains("--filter=\"Sent between 2016-07-31 and 2016-08-04\"", output);
+        }
+
+        /// <summary>
+        /// Runs the action on a thread of its own, as the program runs on its main thread:
+        /// MailCopier names the current thread, which a thread allows once.
+        /// </summary>
+        private static void OnOwnThread(Action action)
+        {
+            Exception error = null;
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+            });
+            thread.Start();
+            thread.Join();
+            if (error != null)
+            {
+                throw new Exception("The job failed.", error);
+            }
+        }
+
+        private static CommandLineParser ParseValid(params string[] args)
+        {
+            CommandLineParser parser = new CommandLineParser();
+            bool parsed;
+            string output = Run(() => parser.Parse(args), out parsed);
+            Assert.True(parsed, output);
+            return parser;
+        }
+
+        private static string[] EwsSource(string url, string smtp, params string[] more)
+        {
+            return new[] { "--src_type=EWS", "--src_url=" + url, "--src_user=" + smtp, "--src_password=secret", "--download_main_mailbox" }.Concat(more).ToArray();
+        }
+
+        /// <summary>
+        /// What CommandLineProgram does with parsed options: the mailbox list for "all"
+        /// (FindMailboxes), then Export: a copier connected to the source, the CSV settings, the
+        /// selection kind, and CopyTo with the named mailboxes or the list found.
+        /// </summary>
+        private static void Export(CommandLineParser parser, string logDir)
+        {
+            OnOwnThread(() =>
+            {
+                MailCopier copier = new MailCopier(parser.TaskNumber, "Task: " + parser.TaskNumber, logDir, BrametraLogger.LoggingLevel.NONE, "", "", "", true);
+                copier.ConnectToSource(parser.SourceConfig, pi => { }, false);
+
+                Collection<UserMailbox> names = new Collection<UserMailbox>();
+                Collection<UserMailbox> found = new Collection<UserMailbox>();
+                if (parser.SrcMailboxes == "all")
+                {
+                    List<Group> groups, securityGroups;
+                    copier.GetMailboxesAndGroups(out found, out groups, out securityGroups);
+                }
+                else if (!string.IsNullOrEmpty(parser.SrcMailboxes))
+                {
+                    foreach (string name in parser.SrcMailboxes.Split(','))
+                    {
+                        names.Add(new UserMailbox(name, name, "", "", ""));
+                    }
+                }
+
+                copier.DownloadMainMailbox = parser.DownloadMainMailbox;
+                copier.DownloadArchiveMailbox = parser.DownloadArchiveMailbox;
+                copier.DownloadPublicFolders = parser.DownloadPublicFolders;
+                if (parser.DestConfig is CsvConfig)
+                {
+                    copier.BuildSourceFolderTree = false;
+                    copier.DownloadMessageHeadersOnly = true;
+                }
+
+                copier.MailboxesSelectionKind = names.Count > 0 ? "selected_mailboxes" : "all_mailboxes";
+                copier.CopyTo(parser.DestConfig, pi => { }, names.Count > 0 ? names : found);
+            });
+        }
+
+        [Fact]
+        public void GetMailboxesListListsTheMailboxesOfTheStore()
+        {
+            string url = TestEnvironment.NewEwsStore("cli-list.test", "alice@cli-list.test:secret", "bob@cli-list.test:other");
+            string logDir = TestEnvironment.NewTempDir("cli-list");
+            try
+            {
+                CommandLineParser parser = ParseValid("--src_type=EWS", "--src_url=" + url, "--src_user=alice@cli-list.test", "--src_password=secret", "--get_mailboxes_list");
+                Assert.Null(parser.DestConfig);
+
+                Collection<UserMailbox> mailboxes = null;
+                OnOwnThread(() =>
+                {
+                    MailCopier copier = new MailCopier(0, "Task: 0", logDir, BrametraLogger.LoggingLevel.INFO, "", "", "", true);
+                    copier.ConnectToSource(parser.SourceConfig, null, false);
+                    List<Group> groups, securityGroups;
+                    copier.GetMailboxesAndGroups(out mailboxes, out groups, out securityGroups);
+                });
+
+                Assert.Equal(new[] { "alice", "bob" }, mailboxes.Select(m => m.Name).OrderBy(n => n));
+            }
+            finally
+            {
+                Directory.Delete(logDir, true);
+            }
+        }
+
+        [Fact]
+        public void CopyOfNamedMailboxToXmlWritesItsFoldersAndItems()
+        {
+            string smtp = "alice@cli-xml.test";
+            string url = TestEnvironment.NewEwsStore("cli-xml.test", smtp + ":secret");
+            FileDestinationTests.SeedMailbox(url, smtp, "secret");
+            string dir = TestEnvironment.NewTempDir("cli-xml");
+            try
+            {
+                string outDir = Path.Combine(dir, "out");
+                Export(ParseValid(EwsSource(url, smtp, "--src_mailboxes=" + smtp, "--dest_type=XML", "--dest_path=" + outDir)), dir);
+
+                string[] mails = Directory.GetFiles(Path.Combine(outDir, "Inbox"), "*.xml").Select(File.ReadAllText).ToArray();
+                Assert.Equal(2, mails.Length);
+                string report = mails.Single(x => x.Contains("<Subject>Quarterly report</Subject>"));
+                Assert.Contains("<Name>report.txt</Name>", report);
+                Assert.Contains("<Subject>Original mail</Subject>", report);
+                Assert.Single(Directory.GetFiles(Path.Combine(outDir, "Contacts"), "*.xml"));
+                Assert.Single(Directory.GetFiles(Path.Combine(outDir, "Calendar"), "*.xml"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void CopyOfAllMailboxesToCsvWritesAFilePairPerMailbox()
+        {
+            string url = TestEnvironment.NewEwsStore("cli-csv.test", "alice@cli-csv.test:secret", "bob@cli-csv.test:secret");
+            FileDestinationTests.SeedMailbox(url, "alice@cli-csv.test", "secret");
+            string dir = TestEnvironment.NewTempDir("cli-csv");
+            try
+            {
+                string outDir = Path.Combine(dir, "out");
+                Export(ParseValid(EwsSource(url, "alice@cli-csv.test", "--src_mailboxes=all", "--dest_type=CSV", "--dest_path=" + outDir)), dir);
+
+                Assert.Equal(5, File.ReadAllLines(Path.Combine(outDir, "alice@cli-csv.test-items.csv")).Length);
+                Assert.Single(File.ReadAllLines(Path.Combine(outDir, "bob@cli-csv.test-items.csv")));
+                Assert.Equal("bob", File.ReadAllText(Path.Combine(outDir, "bob@cli-csv.test-description.txt")));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void FilterCopiesOnlyTheMatchingItems()
+        {
+            string smtp = "alice@cli-filter.test";
+            string url = TestEnvironment.NewEwsStore("cli-filter.test", smtp + ":secret");
+            FileDestinationTests.SeedMailbox(url, smtp, "secret");
+            string dir = TestEnvironment.NewTempDir("cli-filter");
+            try
+            {
+                string outDir = Path.Combine(dir, "out");
+                Export(ParseValid(EwsSource(url, smtp, "--filter=Sent on or before 2021-01-01", "--dest_type=CSV", "--dest_path=" + outDir)), dir);
+
+                string[] lines = File.ReadAllLines(Path.Combine(outDir, smtp + "-items.csv"));
+                Assert.Equal(2, lines.Length);
+                Assert.Contains(",Quarterly report,", lines[1]);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        private const string Ews = "--src_type=EWS --src_url=https://refused.test/EWS/Exchange.asmx --src_user=a@refused.test --src_password=p";
+
+        [Theory]
+        [InlineData(Ews + " --dest_type=XML --dest_path=/tmp/x", "Cannot parse parameter(s).")]
+        [InlineData("--src_type=EWS --src_url=https://refused.test/EWS/Exchange.asmx --src_user=a@refused.test --download_main_mailbox --dest_type=XML --dest_path=/tmp/x", "Cannot parse parameter(s).")]
+        [InlineData(Ews + " --download_main_mailbox --src_exchange_version=Exchange2019 --dest_type=XML --dest_path=/tmp/x", "Cannot parse parameter(s).")]
+        [InlineData(Ews + " --download_public_folders --src_mailboxes=a@refused.test --dest_type=XML --dest_path=/tmp/x", "Cannot parse parameter(s).")]
+        [InlineData(Ews + " --download_main_mailbox --dest_type=CSV", "Cannot parse parameter(s).")]
+        [InlineData(Ews + " --download_main_mailbox --dest_type=XLS --dest_path=/tmp/x", "Cannot parse parameter(s).")]
+        [InlineData("--src_type=IMAP --src_url=imap.refused.test --src_user=a --src_password=p --download_main_mailbox --download_archive_mailbox --dest_type=XML --dest_path=/tmp/x", "Cannot parse parameter(s).")]
+        [InlineData("--src_type=PST --download_main_mailbox --dest_type=XML --dest_path=/tmp/x", "Cannot parse parameter(s).")]
+        [InlineData(Ews + " --download_main_mailbox --dest_type=XML --dest_path=/tmp/x --filter=Colour|is|red", "Cannot parse the filter(s).")]
+        [InlineData(Ews + " --download_main_mailbox --dest_type=XML --dest_path=/tmp/x --filter=Subject|contains|report", "Cannot parse the filter(s).")]
+        [InlineData(Ews + " --download_main_mailbox --dest_type=XML --dest_path=/tmp/x --filter=Sent|between|2020-01-01", "Cannot parse the filter(s).")]
+        [InlineData(Ews + " --download_main_mailbox --dest_type=XML --dest_path=/tmp/x --filter=Kind|cars", "Cannot parse the filter(s).")]
+        [InlineData(Ews + " --download_main_mailbox --dest_type=XML --dest_path=/tmp/x --filter=Sent|on|2020-13-45", "was not recognized as a valid date")]
+        [InlineData(Ews + " --download_main_mailbox --dest_type=XML --dest_path=/tmp/x --task_number=abc", "Could not convert string `abc'")]
+        public void BadInputIsRefusedWithExitCodeOne(string args, string message)
+        {
+            // '|' stands for a space inside one argument.
+            string[] argv = args.Split(' ').Select(a => a.Replace('|', ' ')).ToArray();
+            int status = 0;
+            string output = Run(() => { status = CommandLineProgram._Main(argv); return true; }, out bool unused);
+
+            Assert.Equal(1, status);
+            Assert.Contains(message, output);
         }
     }
 }

@@ -100,7 +100,8 @@ namespace Brametra.Tests
             contact.SetProperty(BrametraContactSchema.WeddingAnniversary, new DateTime(2005, 6, 1));
             contact.Body.PlainText = "Line one\r\nLine two";
             byte[] photo = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
-            ((IBrametraContact)contact).ContactPicture = photo;
+            // The photo arrives as the source's flagged attachment, as the EWS connector reads it.
+            contact.Attachments.AddAttachment(new BrametraFileAttachment(contact) { Name = "ContactPicture.jpg", Content = photo, IsContactPhoto = true });
 
             string vcard = new MaildirItemToStringConverter().Convert(contact);
             BrametraItem read = new vCardToContact().Convert(maildir_, vcard);
@@ -137,7 +138,8 @@ namespace Brametra.Tests
             BrametraItem read = new vCardToContact().Convert(maildir_, "BEGIN:VCARD\r\nVERSION:3.0\r\n" + lines + "END:VCARD\r\n");
 
             var actual = read.PropertyBag.Properties
-                .Where(p => p.Key != BrametraItemSchema.ItemClass)
+                .Where(p => p.Key != BrametraItemSchema.ItemClass && p.Key != BrametraItemSchema.Attachments
+                    && !(p.Value is BrametraMessageBody && ((BrametraMessageBody)p.Value).PlainText == null))
                 .Select(p => p.Key.Name + "=" + (p.Value is BrametraMessageBody ? ((BrametraMessageBody)p.Value).PlainText : p.Value))
                 .OrderBy(s => s, StringComparer.Ordinal);
             Assert.Equal(expected.Split('|').OrderBy(s => s, StringComparer.Ordinal), actual);
@@ -296,7 +298,7 @@ namespace Brametra.Tests
             badCrc[12] ^= 0xFF;
             byte[] badType = (byte[])CompressedSample.Clone();
             badType[8] = (byte)'X';
-            byte[] uncompressed = Encoding.ASCII.GetBytes("....\x05\0\0\0MELA\0\0\0\0{\\rtf}");
+            byte[] uncompressed = Encoding.ASCII.GetBytes("....\x06\0\0\0MELA\0\0\0\0{\\rtf}");
             BitConverter.GetBytes(uncompressed.Length - 4).CopyTo(uncompressed, 0);
 
             Assert.Throws<InvalidDataException>(() => MarkupConverter.RtfDecompressor.Decompress(badCrc, true));

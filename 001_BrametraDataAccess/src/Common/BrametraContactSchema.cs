@@ -446,6 +446,7 @@ namespace Brametra.DataAccess.Common
             // FileUnder is a wrapped string; the display and name fields that follow use the same
             // definition type.
             this.RegisterProperty(FileUnder);
+            RegisterProperty(FileUnderId);
             // DisplayNamePrefix, DisplayName, GivenName, Initials and MiddleName are separate
             // definitions. The schema does not derive one from another, so each is read and
             // written on its own.

@@ -92,6 +92,21 @@ namespace Brametra.DataAccess.EWS
                     {
                         CopyBody((BrametraMessageBody)kv.Value, ewsItem);
                     }
+                    else if (kv.Value is BrametraEmailAddressCollection)
+                    {
+                        // Recipient lists are filled in place, as EWS hands them out.
+                        EmailMessage message = (EmailMessage)ewsItem;
+                        EmailAddressCollection recipients = ReferenceEquals(pdb, EmailMessageSchema.ToRecipients) ? message.ToRecipients
+                            : ReferenceEquals(pdb, EmailMessageSchema.CcRecipients) ? message.CcRecipients : message.BccRecipients;
+                        foreach (BrametraEmailAddress address in (BrametraEmailAddressCollection)kv.Value)
+                        {
+                            recipients.Add(Translater.TranslateEmailAddress(address));
+                        }
+                    }
+                    else
+                    {
+                        ewsItem.PropertyBag.Properties[(PropertyDefinition)pdb] = Translater.TranslateBrametraObject(kv.Value);
+                    }
                 }
                 catch (Exception)
                 {

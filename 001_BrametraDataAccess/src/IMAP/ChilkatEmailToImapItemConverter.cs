@@ -182,7 +182,7 @@ namespace Brametra.DataAccess.IMAP
                 // Headers added by the library ("ckx-") are kept out of the transport headers;
                 // names are stored in lower case.
                 if (name.IndexOf("ckx-") != 0)
-                    sb.AppendLine($"{name}: {email.GetHeaderFieldValue(i)}");
+                    sb.Append($"{name}: {email.GetHeaderFieldValue(i)}\r\n");
             }
             if (sb.Length > 0)
                 item.SetProperty(BrametraItemSchema.TransportMessageHeaders, sb.ToString());

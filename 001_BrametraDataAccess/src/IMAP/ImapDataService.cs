@@ -359,7 +359,7 @@ namespace Brametra.DataAccess.IMAP
             else
             {
                 results.TotalCount = 1;
-                results.Mailboxes.Add(new ImapMailbox(this, imapConfig_.Username, "", ""));
+                results.Mailboxes.Add(new ImapMailbox(this, imapConfig_.Username, imapConfig_.Username, imapConfig_.Password));
             }
             return results;
         }

@@ -185,7 +185,7 @@ namespace Brametra.BusinessLogic
             securityGroupList = null;
 
             EwsConfig ewsConfig = source_.Config as EwsConfig;
-            if (ewsConfig == null) throw new NotImplementedException("It's not Exchange source.");
+            if (ewsConfig == null) return;
 
             int attemptsCount = 10;
             while (true)

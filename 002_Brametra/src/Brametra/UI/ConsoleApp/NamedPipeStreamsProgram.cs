@@ -357,7 +357,7 @@ namespace Brametra.UI.ConsoleApp {
       BrametraConfig config = null;
 
       // These defaults apply to any value set before a parse failure. With no log_level match the
-      // level stays LOG_NONE, and that turns on EnableSessionLog below.
+      // level stays NONE, and that turns on EnableSessionLog below.
       logsDir = "";
       level = BrametraLogger.LoggingLevel.NONE;
       skipUndocumentedFolders = true;
@@ -382,7 +382,7 @@ namespace Brametra.UI.ConsoleApp {
         taskID = Int32.Parse(paramsNode.SelectSingleNode("task_id").InnerText);
         taskName = paramsNode.SelectSingleNode("task_name").InnerText;
         isRunTime = Boolean.Parse(paramsNode.SelectSingleNode("is_run_time").InnerText);
-        // Any unrecognised level text, including "DEBUG" or "", leaves the level at LOG_NONE.
+        // Any unrecognised level text, including "DEBUG" or "", leaves the level at NONE.
         switch (loggingLevel) {
           case "ERROR": level = BrametraLogger.LoggingLevel.ERROR; break;
           case "WARNING": level = BrametraLogger.LoggingLevel.WARNING; break;
