@@ -348,6 +348,15 @@ namespace Microsoft.Exchange.WebServices.Data
             { 0x3008, ItemSchema.LastModifiedTime },
         };
 
+        // Appointment named properties (PSETID_Appointment) that the server keeps as schema properties.
+        private static readonly Guid appointmentPropertySet_ = new Guid("00062002-0000-0000-C000-000000000046");
+
+        private static readonly Dictionary<int, PropertyDefinition> appointmentAliases_ = new Dictionary<int, PropertyDefinition>
+        {
+            { 0x820D, AppointmentSchema.Start },
+            { 0x820E, AppointmentSchema.End },
+        };
+
         private static Item CreateItemObject(ExchangeService service, string kind, string itemClass)
         {
             switch (kind)
@@ -494,6 +503,12 @@ namespace Microsoft.Exchange.WebServices.Data
                 {
                     value = null;
                 }
+            }
+
+            PropertyDefinition appointmentAlias;
+            if (definition.Id.HasValue && definition.SetGuid == appointmentPropertySet_ && appointmentAliases_.TryGetValue(definition.Id.Value, out appointmentAlias))
+            {
+                value = SchemaValue(mailbox, record, null, appointmentAlias, "");
             }
 
             return value != null;

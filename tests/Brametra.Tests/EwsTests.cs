@@ -86,9 +86,23 @@ namespace Brametra.Tests
             {
                 Call(requests, responses, new SourceConnectRequest());
                 Call(requests, responses, new SourceOpenRequest());
-                Dictionary<string, List<string>> result = new Dictionary<string, List<string>>();
-                ReadFolder(requests, responses, source.OpenMailbox().GetRootFolder().Id, "", result);
+                Dictionary<BrametraItem, string> found = new Dictionary<BrametraItem, string>();
+                FindItems(requests, responses, source.OpenMailbox().GetRootFolder().Id, "", found);
+
+                // One bind and one attachment load for the whole mailbox keeps the worker threads' polling short.
+                List<BrametraItem> items = ((SourceBindToItemsResponse)Call(requests, responses,
+                    new SourceBindToItemsRequest(found.Keys.ToList(), new BrametraPropertySet(BrametraBasePropertySet.FirstClassProperties)))).Items;
+                HashSet<BrametraItem> failed = new HashSet<BrametraItem>();
+                Call(requests, responses, new SourceLoadAttachmentsRequest(items, failed));
+                Assert.Empty(failed);
                 Assert.Empty(failures);
+                Dictionary<string, string> paths = found.ToDictionary(kv => kv.Key.Id.ToString(), kv => kv.Value);
+                Dictionary<string, List<string>> result = new Dictionary<string, List<string>>();
+                foreach (BrametraItem item in items)
+                {
+                    result[paths[item.Id.ToString()] + " | " + item.Subject] = Describe(item);
+                }
+
                 return result;
             }
             finally
@@ -125,30 +139,21 @@ namespace Brametra.Tests
             }
         }
 
-        private static void ReadFolder(SynchronizedQueue<SourceRequest> requests, SynchronizedQueue<SourceResponse> responses,
-            BrametraFolderId folderId, string path, Dictionary<string, List<string>> result)
+        private static void FindItems(SynchronizedQueue<SourceRequest> requests, SynchronizedQueue<SourceResponse> responses,
+            BrametraFolderId folderId, string path, Dictionary<BrametraItem, string> found)
         {
             BrametraItemView itemView = new BrametraItemView(100, 0, BrametraOffsetBasePoint.Beginning);
             itemView.PropertySet = new BrametraPropertySet(BrametraBasePropertySet.IdOnly, BrametraItemSchema.ItemClass, BrametraItemSchema.UniqueId, BrametraItemSchema.LastModifiedTime, BrametraItemSchema.Size);
-            BrametraFindItemsResults<BrametraItem> found = ((SourceFindItemsResponse)Call(requests, responses, new SourceFindItemsRequest(folderId, itemView))).Results;
-            if (found.Items.Count > 0)
+            foreach (BrametraItem item in ((SourceFindItemsResponse)Call(requests, responses, new SourceFindItemsRequest(folderId, itemView))).Results.Items)
             {
-                List<BrametraItem> items = ((SourceBindToItemsResponse)Call(requests, responses,
-                    new SourceBindToItemsRequest(found.Items, new BrametraPropertySet(BrametraBasePropertySet.FirstClassProperties)))).Items;
-                HashSet<BrametraItem> failed = new HashSet<BrametraItem>();
-                Call(requests, responses, new SourceLoadAttachmentsRequest(items, failed));
-                Assert.Empty(failed);
-                foreach (BrametraItem item in items)
-                {
-                    result[path + " | " + item.Subject] = Describe(item);
-                }
+                found[item] = path;
             }
 
             BrametraFolderView view = new BrametraFolderView(300, 0, BrametraOffsetBasePoint.Beginning);
             BrametraFindFoldersResults folders = ((SourceFindFoldersResponse)Call(requests, responses, new SourceFindFoldersRequest(folderId, view))).Results;
             foreach (BrametraFolder folder in folders.Folders)
             {
-                ReadFolder(requests, responses, folder.Id, path + "/" + folder.DisplayName, result);
+                FindItems(requests, responses, folder.Id, path + "/" + folder.DisplayName, found);
             }
         }
 
@@ -223,23 +228,37 @@ namespace Brametra.Tests
             Assert.Equal(new[] { "alice", "bob" }, mailboxes.Select(m => m.Name).OrderBy(s => s));
         }
 
+        /// <summary>
+        /// What ReadMailbox gives for a mailbox EwsStoreSeed filled.
+        /// </summary>
+        private static void AssertSeededMailbox(string smtp, Dictionary<string, List<string>> mailbox)
+        {
+            Dictionary<string, string[]> expected = new Dictionary<string, string[]>
+            {
+                ["/Calendar | Standup"] = new[] { "ItemClass=IPM.Appointment", "Subject=Standup", "DateTimeReceived=2024-03-01T10:00:00.0000000Z",
+                    "Start=2024-03-05T09:00:00.0000000Z", "End=2024-03-05T09:15:00.0000000Z", "Location=Room 1" },
+                ["/Contacts | Erin Example"] = new[] { "ItemClass=IPM.Contact", "Subject=Erin Example", "DateTimeReceived=2024-03-01T10:00:00.0000000Z",
+                    "DisplayName=Erin Example", "GivenName=Erin", "Surname=Example", "CompanyName=ACME", "JobTitle=Engineer", "Email1EmailAddress=erin@example.com" },
+                ["/Inbox | Hello"] = new[] { "ItemClass=IPM.Note", "Subject=Hello", "Body=plain hi", "DateTimeReceived=2024-03-01T10:00:00.0000000Z",
+                    "From=Dave <dave@example.com>" },
+                ["/Inbox/Projects/2024 | Report for " + smtp] = new[] { "ItemClass=IPM.Note", "Subject=Report for " + smtp, "Body=<p>Quarterly numbers</p>",
+                    "DateTimeSent=2024-02-28T08:30:00.0000000Z", "DateTimeReceived=2024-02-28T08:31:00.0000000Z", "From=Carol <carol@example.com>",
+                    "ToRecipients=Alice <" + smtp + ">, Dave <dave@example.com>", "attachment numbers.csv=1,2,3\n4,5,6\n" },
+            };
+
+            Assert.Equal(expected.Keys.OrderBy(k => k, StringComparer.Ordinal), mailbox.Keys.OrderBy(k => k, StringComparer.Ordinal));
+            foreach (KeyValuePair<string, string[]> item in expected)
+            {
+                Assert.Equal(item.Value, mailbox[item.Key]);
+            }
+        }
+
         [Fact]
         public void SourceReadsFoldersItemsAndAttachments()
         {
             string url = NewSeededStore("ews-source.test");
 
-            Dictionary<string, List<string>> mailbox = ReadMailbox(url, "bob@example.com", "bob-pw");
-
-            Assert.Equal(new[] { "/Calendar | Standup", "/Contacts | Erin Example", "/Inbox | Hello", "/Inbox/Projects/2024 | Report for bob@example.com" },
-                mailbox.Keys.OrderBy(k => k, StringComparer.Ordinal));
-            List<string> report = mailbox["/Inbox/Projects/2024 | Report for bob@example.com"];
-            Assert.Contains("Body=<p>Quarterly numbers</p>", report);
-            Assert.Contains("From=Carol <carol@example.com>", report);
-            Assert.Contains("ToRecipients=Alice <bob@example.com>, Dave <dave@example.com>", report);
-            Assert.Contains("DateTimeSent=2024-02-28T08:30:00.0000000Z", report);
-            Assert.Contains("attachment numbers.csv=1,2,3\n4,5,6\n", report);
-            Assert.Contains("GivenName=Erin", mailbox["/Contacts | Erin Example"]);
-            Assert.Contains("Location=Room 1", mailbox["/Calendar | Standup"]);
+            AssertSeededMailbox("bob@example.com", ReadMailbox(url, "bob@example.com", "bob-pw"));
         }
 
         [Fact]
@@ -267,14 +286,7 @@ namespace Brametra.Tests
             });
             Directory.Delete(logDir, true);
 
-            Dictionary<string, List<string>> source = ReadMailbox(sourceUrl, "alice@example.com", "alice-pw");
-            Dictionary<string, List<string>> dest = ReadMailbox(destUrl, "carol@example.com", "carol-pw");
-            Assert.Equal(4, source.Count);
-            Assert.Equal(source.Keys.OrderBy(k => k, StringComparer.Ordinal), dest.Keys.OrderBy(k => k, StringComparer.Ordinal));
-            foreach (string key in source.Keys)
-            {
-                Assert.Equal(source[key], dest[key]);
-            }
+            AssertSeededMailbox("alice@example.com", ReadMailbox(destUrl, "carol@example.com", "carol-pw"));
         }
 
         [Theory]

@@ -133,7 +133,9 @@ namespace Brametra.Tests
                 Assert.Contains("<Subject>Original mail</Subject>", report);
 
                 Assert.Contains("<Surname>Smith</Surname>", File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "out", "Contacts"), "*.xml").Single()));
-                Assert.Contains("<Subject>Team meeting</Subject>", File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "out", "Calendar"), "*.xml").Single()));
+                string meeting = File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "out", "Calendar"), "*.xml").Single());
+                Assert.Contains("<Subject>Team meeting</Subject>", meeting);
+                Assert.Contains("<Start>20240102 09:00:00</Start>", meeting);
             }
             finally
             {

@@ -247,12 +247,15 @@ namespace Brametra.Tests
                     string dest = type == "CSV"
                         ? "<type>CSV</type><path>" + output + "</path>"
                         : "<type>EWS</type>" + EwsParams(url, "bob@example.com", "bobpw", false, "destination");
-                    XmlElement done = frontEnd.Run(Download(dest)).Last();
+                    List<XmlElement> download = frontEnd.Run(Download(dest));
+                    XmlElement done = download.Last();
                     Assert.True(State(done) == "Complete", done.OuterXml);
                     Assert.Equal("1", Text(done, "run_result/mailboxes_results/mailbox_result/items_downloaded"));
 
                     if (type == "CSV")
                     {
+                        // Headers only: the copier reports items found rather than copied.
+                        Assert.Contains(download, r => Text(r, "progress_information/message") == "Completed folder Inbox. 1 items were found.");
                         string[] rows = File.ReadAllLines(Path.Combine(output, "alice@example.com-items.csv"));
                         Assert.Equal(2, rows.Length);
                         Assert.Contains("Pipe test mail", rows[1]);
@@ -263,6 +266,40 @@ namespace Brametra.Tests
                         FindItemsResults<Item> found = bob.FindItems(WellKnownFolderName.Inbox, new ItemView(10));
                         Assert.Equal("Pipe test mail", found.Items.Single().Subject);
                     }
+
+                    Assert.Equal(0, frontEnd.Stop());
+                }
+            }
+            finally
+            {
+                Directory.Delete(logs, true);
+                Directory.Delete(output, true);
+            }
+        }
+
+        /// <summary>
+        /// A date filter in the Download request ("yyyyMMdd HH:mm:ss") reaches the copier: a Received-after
+        /// date past the mail's leaves nothing to copy.
+        /// </summary>
+        [Fact]
+        public void DownloadFilterNarrowsTheCopy()
+        {
+            string url = NewStoreWithMail("pipe-filter");
+            string logs = TestEnvironment.NewTempDir("pipe-logs");
+            string output = TestEnvironment.NewTempDir("pipe-filter-out");
+            try
+            {
+                using (FrontEnd frontEnd = new FrontEnd())
+                {
+                    Assert.Equal("Complete", State(frontEnd.Run(ConnectEws(logs, url)).Last()));
+
+                    string request = Download("<type>XML</type><path>" + output + "</path><replace_property_values>false</replace_property_values>")
+                        .Replace("<download_public_folders>", "<filters><filter name=\"Received\"><after>" +
+                            DateTime.Now.AddDays(1).ToString("yyyyMMdd HH:mm:ss") + "</after></filter></filters><download_public_folders>");
+                    XmlElement done = frontEnd.Run(request).Last();
+                    Assert.True(State(done) == "Complete", done.OuterXml);
+                    Assert.Equal("0", Text(done, "run_result/mailboxes_results/mailbox_result/items_downloaded"));
+                    Assert.Empty(Directory.GetFiles(output, "*.xml", SearchOption.AllDirectories));
 
                     Assert.Equal(0, frontEnd.Stop());
                 }
