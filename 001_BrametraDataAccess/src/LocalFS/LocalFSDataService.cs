@@ -322,6 +322,8 @@ namespace Brametra.DataAccess.LocalFS
             BrametraFileInfo[] files = dirInfo.GetFiles();
             foreach (BrametraFileInfo file in files)
             {
+                // Files already in the folder are not read back as items; SaveItem gives a new
+                // file a _DUP name when its name is taken.
             }
             return itemsResults;
         }

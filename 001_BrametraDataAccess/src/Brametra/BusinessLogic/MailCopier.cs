@@ -803,7 +803,7 @@ namespace Brametra.BusinessLogic
                                 if (smtpAddress.Contains("@"))
                                 {
                                     string prevPath = destPstConfig?.FilePath;
-                                    destPstConfig?.FilePath = Path.Combine(destFilePath, smtpAddress + destPstConfig?.FileExtension);
+                                    destPstConfig?.FilePath = Path.Combine(destFilePath, smtpAddress + destPstConfig.FileExtension);
 
                                     if (!string.IsNullOrEmpty(prevPath))
                                     {
