@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Threading;
 
 using Brametra.BusinessLogic;
 using Brametra.DataAccess.Common;
@@ -45,32 +44,6 @@ namespace Brametra.Tests
             Assert.Contains("--filter=\"Sent between 2016-07-31 and 2016-08-04\"", output);
         }
 
-        /// <summary>
-        /// Runs the action on a thread of its own, as the program runs on its main thread:
-        /// MailCopier names the current thread, which a thread allows once.
-        /// </summary>
-        private static void OnOwnThread(Action action)
-        {
-            Exception error = null;
-            Thread thread = new Thread(() =>
-            {
-                try
-                {
-                    action();
-                }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
-            });
-            thread.Start();
-            thread.Join();
-            if (error != null)
-            {
-                throw new Exception("The job failed.", error);
-            }
-        }
-
         private static CommandLineParser ParseValid(params string[] args)
         {
             CommandLineParser parser = new CommandLineParser();
@@ -92,7 +65,7 @@ namespace Brametra.Tests
         /// </summary>
         private static void Export(CommandLineParser parser, string logDir)
         {
-            OnOwnThread(() =>
+            TestEnvironment.OnNewThread(() =>
             {
                 MailCopier copier = new MailCopier(parser.TaskNumber, "Task: " + parser.TaskNumber, logDir, BrametraLogger.LoggingLevel.NONE, "", "", "", true);
                 copier.ConnectToSource(parser.SourceConfig, pi => { }, false);
@@ -137,7 +110,7 @@ namespace Brametra.Tests
                 Assert.Null(parser.DestConfig);
 
                 Collection<UserMailbox> mailboxes = null;
-                OnOwnThread(() =>
+                TestEnvironment.OnNewThread(() =>
                 {
                     MailCopier copier = new MailCopier(0, "Task: 0", logDir, BrametraLogger.LoggingLevel.INFO, "", "", "", true);
                     copier.ConnectToSource(parser.SourceConfig, null, false);

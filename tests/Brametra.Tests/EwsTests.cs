@@ -114,31 +114,6 @@ namespace Brametra.Tests
             }
         }
 
-        /// <summary>
-        /// MailCopier names the thread that makes it, which a thread allows once.
-        /// </summary>
-        private static void OnNewThread(Action action)
-        {
-            Exception error = null;
-            Thread thread = new Thread(() =>
-            {
-                try
-                {
-                    action();
-                }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
-            });
-            thread.Start();
-            thread.Join();
-            if (error != null)
-            {
-                ExceptionDispatchInfo.Capture(error).Throw();
-            }
-        }
-
         private static void FindItems(SynchronizedQueue<SourceRequest> requests, SynchronizedQueue<SourceResponse> responses,
             BrametraFolderId folderId, string path, Dictionary<BrametraItem, string> found)
         {
@@ -214,7 +189,7 @@ namespace Brametra.Tests
         {
             string url = NewSeededStore("ews-list.test");
             Collection<UserMailbox> mailboxes = null;
-            OnNewThread(() =>
+            TestEnvironment.OnNewThread(() =>
             {
                 // As CommandLineProgram.FindMailboxes does.
                 MailCopier copier = new MailCopier(1, "Task: 1", "", BrametraLogger.LoggingLevel.INFO, "", "", "", true);
@@ -275,7 +250,7 @@ namespace Brametra.Tests
             }));
 
             string logDir = TestEnvironment.NewTempDir("ews-copy-log");
-            OnNewThread(() =>
+            TestEnvironment.OnNewThread(() =>
             {
                 // As CommandLineProgram.Export does with --src_mailboxes.
                 MailCopier copier = new MailCopier(1, "Task: 1", logDir, BrametraLogger.LoggingLevel.NONE, "", "", "", true);
@@ -295,7 +270,7 @@ namespace Brametra.Tests
         public void ConnectingWithAWrongPasswordOrToAnUnknownHostFails(string host, string password, Type expected)
         {
             string url = host == null ? "https://ews-nohost.test/EWS/Exchange.asmx" : TestEnvironment.NewEwsStore(host, "alice@example.com:alice-pw");
-            Exception error = Record.Exception(() => OnNewThread(() =>
+            Exception error = Record.Exception(() => TestEnvironment.OnNewThread(() =>
                 new MailCopier(1, "Task: 1", "", BrametraLogger.LoggingLevel.NONE, "", "", "", true).ConnectToSource(Config(url, "alice@example.com", password), null, false)));
 
             Assert.IsType(expected, error);
