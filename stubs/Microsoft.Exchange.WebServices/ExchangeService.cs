@@ -216,7 +216,8 @@ namespace Microsoft.Exchange.WebServices.Data
             FolderRecord record;
             if (folderId.FolderName.HasValue)
             {
-                string smtp = folderId.Mailbox != null && !string.IsNullOrEmpty(folderId.Mailbox.Address) ? folderId.Mailbox.Address : session.Login;
+                string smtp = folderId.FolderName == WellKnownFolderName.PublicFoldersRoot ? StandInStore.PublicFolders
+                    : folderId.Mailbox != null && !string.IsNullOrEmpty(folderId.Mailbox.Address) ? folderId.Mailbox.Address : session.Login;
                 mailbox = session.Mailbox(smtp);
                 string name = folderId.FolderName.Value.ToString();
                 record = session.FoldersOf(mailbox).FirstOrDefault(f => f.WellKnown == name);

@@ -9,7 +9,10 @@
 // hasArchive: gives the mailbox an In-Place Archive); mbx/<smtp>/folders.json is the folder tree (written
 // with the distinguished folders on first access) and mbx/<smtp>/items/<id>.json one item each, with its
 // schema properties under "props" (keyed by EWS uri), its extended properties under "ext" and its
-// attachments (content in base64, item attachments nested). Minimal store:
+// attachments (content in base64, item attachments nested). Public folders, when the store has them:
+// public/folders.json holds their tree in the same records, the root marked "wellKnown": "PublicFoldersRoot",
+// and public/items/<id>.json their items; PublicFoldersRoot resolves there for any login (without public/,
+// the folder is not found). Minimal store:
 //
 //   $EWS_STANDIN_DIR/localhost/store.json      {"autoCreateMailboxes": true}
 //   $EWS_STANDIN_DIR/localhost/mailboxes.json  [{"smtp": "alice@example.com", "displayName": "Alice", "password": "secret"},
@@ -142,6 +145,9 @@ namespace Microsoft.Exchange.WebServices.Data
         internal const string NotFoundMessage = "The specified object was not found in the store.";
         internal const string NoMailboxMessage = "The SMTP address has no mailbox associated with it.";
         internal const string FolderNotFoundMessage = "The specified folder could not be found in the store.";
+
+        /// <summary>The address under which the public folders (folder public/) are served as a mailbox.</summary>
+        internal const string PublicFolders = "public";
 
         private static readonly Dictionary<string, StandInStore> stores_ = new Dictionary<string, StandInStore>(StringComparer.OrdinalIgnoreCase);
 
@@ -289,6 +295,11 @@ namespace Microsoft.Exchange.WebServices.Data
         /// </summary>
         internal MailboxEntry GetMailbox(string smtp)
         {
+            if (smtp == PublicFolders)
+            {
+                return new MailboxEntry { Smtp = PublicFolders, DisplayName = "Public folders" };
+            }
+
             MailboxEntry entry = string.IsNullOrEmpty(smtp) ? null : FindMailbox(smtp);
             if (entry == null)
             {
@@ -308,7 +319,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         internal string MailboxDir(string smtp)
         {
-            return Path.Combine(Root, "mbx", smtp.ToLowerInvariant());
+            return smtp == PublicFolders ? Path.Combine(Root, "public") : Path.Combine(Root, "mbx", smtp.ToLowerInvariant());
         }
 
         internal List<FolderRecord> ReadFolders(MailboxEntry mailbox)
@@ -319,6 +330,11 @@ namespace Microsoft.Exchange.WebServices.Data
             if (folders == null)
             {
                 folders = new List<FolderRecord>();
+                if (mailbox.Smtp == PublicFolders)
+                {
+                    return folders;
+                }
+
                 AddDistinguished(folders, distinguishedFolders_);
                 changed = true;
             }

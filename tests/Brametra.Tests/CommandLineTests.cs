@@ -7,7 +7,10 @@ using System.Linq;
 using Brametra.BusinessLogic;
 using Brametra.DataAccess.Common;
 using Brametra.UI.ConsoleApp;
+using Newtonsoft.Json.Linq;
 using Xunit;
+
+using EwsApi = Microsoft.Exchange.WebServices.Data;
 
 namespace Brametra.Tests
 {
@@ -188,6 +191,92 @@ namespace Brametra.Tests
                 string[] lines = File.ReadAllLines(Path.Combine(outDir, smtp + "-items.csv"));
                 Assert.Equal(2, lines.Length);
                 Assert.Contains(",Quarterly report,", lines[1]);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        private static EwsApi.ExchangeService Login(string url, string smtp, string password)
+        {
+            return new EwsApi.ExchangeService { Credentials = new EwsApi.WebCredentials(smtp, password), Url = new Uri(url) };
+        }
+
+        [Fact]
+        public void CopyOfArchiveMailboxToXmlWritesItUnderInPlaceArchive()
+        {
+            string smtp = "alice@cli-archive.test";
+            string url = TestEnvironment.NewEwsStore("cli-archive.test");
+            File.WriteAllText(Path.Combine(TestEnvironment.EwsRoot, "cli-archive.test", "mailboxes.json"), "[{\"smtp\": \"" + smtp + "\", \"password\": \"secret\", \"hasArchive\": true}]");
+            new EwsApi.EmailMessage(Login(url, smtp, "secret")) { Subject = "Archived mail" }.Save(EwsApi.WellKnownFolderName.ArchiveInbox);
+            string dir = TestEnvironment.NewTempDir("cli-archive");
+            try
+            {
+                string outDir = Path.Combine(dir, "out");
+                Export(ParseValid("--src_type=EWS", "--src_url=" + url, "--src_user=" + smtp, "--src_password=secret", "--src_mailboxes=" + smtp,
+                    "--download_archive_mailbox", "--dest_type=XML", "--dest_path=" + outDir), dir);
+
+                string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(outDir, "In-Place Archive", "Inbox"), "*.xml").Single());
+                Assert.Contains("<Subject>Archived mail</Subject>", mail);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void ClearDestinationEmptiesAnEwsDestinationBeforeTheCopy()
+        {
+            string url = TestEnvironment.NewEwsStore("cli-clear.test", "alice@cli-clear.test:secret", "bob@cli-clear.test:bobpw");
+            FileDestinationTests.SeedMailbox(url, "alice@cli-clear.test", "secret");
+            EwsApi.ExchangeService bob = Login(url, "bob@cli-clear.test", "bobpw");
+            new EwsApi.EmailMessage(bob) { Subject = "Bob's own mail" }.Save(EwsApi.WellKnownFolderName.Inbox);
+            string dir = TestEnvironment.NewTempDir("cli-clear");
+            try
+            {
+                Export(ParseValid(EwsSource(url, "alice@cli-clear.test", "--src_mailboxes=alice@cli-clear.test", "--dest_type=EWS", "--dest_url=" + url,
+                    "--dest_user=bob@cli-clear.test", "--dest_password=bobpw", "--clear_destination")), dir);
+
+                IEnumerable<string> subjects = bob.FindItems(EwsApi.WellKnownFolderName.Inbox, new EwsApi.ItemView(10)).Items.Select(i => i.Subject);
+                Assert.Equal(new[] { "Lunch", "Quarterly report" }, subjects.OrderBy(s => s));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void CopyOfPublicFoldersToXmlWritesTheirItemsAndListsThem()
+        {
+            string smtp = "alice@cli-public.test";
+            string url = TestEnvironment.NewEwsStore("cli-public.test", smtp + ":secret");
+            string publicDir = Path.Combine(TestEnvironment.EwsRoot, "cli-public.test", "public");
+            Directory.CreateDirectory(Path.Combine(publicDir, "items"));
+            File.WriteAllText(Path.Combine(publicDir, "folders.json"), "[{\"id\": \"root\", \"displayName\": \"\", \"wellKnown\": \"PublicFoldersRoot\"}, "
+                + "{\"id\": \"news\", \"parentId\": \"root\", \"displayName\": \"Announcements\", \"folderClass\": \"IPF.Note\"}]");
+            EwsStoreSeed.Item(publicDir, "news", "EmailMessage", "IPM.Note", new JObject { ["item:Subject"] = "Office closed Friday" }, new JArray(), new JArray());
+            string dir = TestEnvironment.NewTempDir("cli-public");
+            try
+            {
+                string outDir = Path.Combine(dir, "out");
+                CommandLineParser parser = ParseValid("--src_type=EWS", "--src_url=" + url, "--src_user=" + smtp, "--src_password=secret",
+                    "--download_public_folders", "--dest_type=XML", "--dest_path=" + outDir);
+                Export(parser, dir);
+
+                string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(outDir, "Announcements"), "*.xml").Single());
+                Assert.Contains("<Subject>Office closed Friday</Subject>", mail);
+
+                Collection<UserMailbox> mailboxes = null;
+                TestEnvironment.OnNewThread(() =>
+                {
+                    MailCopier copier = new MailCopier(0, "Task: 0", dir, BrametraLogger.LoggingLevel.NONE, "", "", "", true);
+                    copier.ConnectToSource(parser.SourceConfig, null, false);
+                    copier.GetMailboxesAndGroups(out mailboxes, out List<Group> groups, out List<Group> securityGroups);
+                });
+                Assert.Contains(mailboxes, m => m.Name == "PublicFolders" && m.RecipientType == "PublicFolderMailbox");
             }
             finally
             {

@@ -108,7 +108,7 @@ namespace Brametra.Tests
             return new JObject { ["setId"] = setId, ["id"] = id, ["type"] = type, ["v"] = value };
         }
 
-        private static void Item(string dir, string folderId, string kind, string itemClass, JObject props, JArray ext, JArray attachments)
+        internal static void Item(string dir, string folderId, string kind, string itemClass, JObject props, JArray ext, JArray attachments)
         {
             string id = Guid.NewGuid().ToString("N");
             JObject item = new JObject

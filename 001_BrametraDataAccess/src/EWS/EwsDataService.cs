@@ -2593,7 +2593,7 @@ namespace Brametra.DataAccess.EWS
                 }
             }
 
-            BrametraPropertySet propertySet = new BrametraPropertySet(BrametraBasePropertySet.IdOnly, BrametraItemSchema.ItemClass);
+            BrametraPropertySet propertySet = new BrametraPropertySet(BrametraBasePropertySet.IdOnly, BrametraItemSchema.ItemClass, BrametraItemSchema.LastModifiedTime);
             int offset = 0;
             BrametraFindItemsResults<BrametraItem> results = null;
             do

@@ -141,9 +141,9 @@ namespace Brametra.DataAccess.LocalFS
                 WKNResults.TotalCount = 1;
 
                 // MsgFolderRoot maps to an empty name, so the combined path is the root itself; an
-                // unmapped name gives null, which Path.Combine treats as empty, so it also
-                // resolves to the root.
-                string wellknownPath = Path.Combine(_pathConfig.Path, GetFolderNameForWellknownName((BrametraWellKnownFolderName)(sfie.Value)));
+                // unmapped name finds no folder, so the caller falls back to the display name.
+                string wellknownName = GetFolderNameForWellknownName((BrametraWellKnownFolderName)(sfie.Value));
+                string wellknownPath = wellknownName == null ? null : Path.Combine(_pathConfig.Path, wellknownName);
 
                 if (wellknownPath != null && Directory.Exists(wellknownPath))
                 {
