@@ -102,6 +102,23 @@ namespace Brametra.Tests
             });
         }
 
+        /// <summary>
+        /// What CommandLineProgram.FindMailboxes does for --get_mailboxes_list: a copier connected to
+        /// the source, then GetMailboxesAndGroups.
+        /// </summary>
+        private static Collection<UserMailbox> ListMailboxes(CommandLineParser parser, string logDir)
+        {
+            Collection<UserMailbox> mailboxes = null;
+            TestEnvironment.OnNewThread(() =>
+            {
+                MailCopier copier = new MailCopier(0, "Task: 0", logDir, BrametraLogger.LoggingLevel.INFO, "", "", "", true);
+                copier.ConnectToSource(parser.SourceConfig, null, false);
+                List<Group> groups, securityGroups;
+                copier.GetMailboxesAndGroups(out mailboxes, out groups, out securityGroups);
+            });
+            return mailboxes;
+        }
+
         [Fact]
         public void GetMailboxesListListsTheMailboxesOfTheStore()
         {
@@ -112,16 +129,7 @@ namespace Brametra.Tests
                 CommandLineParser parser = ParseValid("--src_type=EWS", "--src_url=" + url, "--src_user=alice@cli-list.test", "--src_password=secret", "--get_mailboxes_list");
                 Assert.Null(parser.DestConfig);
 
-                Collection<UserMailbox> mailboxes = null;
-                TestEnvironment.OnNewThread(() =>
-                {
-                    MailCopier copier = new MailCopier(0, "Task: 0", logDir, BrametraLogger.LoggingLevel.INFO, "", "", "", true);
-                    copier.ConnectToSource(parser.SourceConfig, null, false);
-                    List<Group> groups, securityGroups;
-                    copier.GetMailboxesAndGroups(out mailboxes, out groups, out securityGroups);
-                });
-
-                Assert.Equal(new[] { "alice", "bob" }, mailboxes.Select(m => m.Name).OrderBy(n => n));
+                Assert.Equal(new[] { "alice", "bob" }, ListMailboxes(parser, logDir).Select(m => m.Name).OrderBy(n => n));
             }
             finally
             {
@@ -198,18 +206,13 @@ namespace Brametra.Tests
             }
         }
 
-        private static EwsApi.ExchangeService Login(string url, string smtp, string password)
-        {
-            return new EwsApi.ExchangeService { Credentials = new EwsApi.WebCredentials(smtp, password), Url = new Uri(url) };
-        }
-
         [Fact]
         public void CopyOfArchiveMailboxToXmlWritesItUnderInPlaceArchive()
         {
             string smtp = "alice@cli-archive.test";
             string url = TestEnvironment.NewEwsStore("cli-archive.test");
             File.WriteAllText(Path.Combine(TestEnvironment.EwsRoot, "cli-archive.test", "mailboxes.json"), "[{\"smtp\": \"" + smtp + "\", \"password\": \"secret\", \"hasArchive\": true}]");
-            new EwsApi.EmailMessage(Login(url, smtp, "secret")) { Subject = "Archived mail" }.Save(EwsApi.WellKnownFolderName.ArchiveInbox);
+            new EwsApi.EmailMessage(TestEnvironment.EwsLogin(url, smtp, "secret")) { Subject = "Archived mail" }.Save(EwsApi.WellKnownFolderName.ArchiveInbox);
             string dir = TestEnvironment.NewTempDir("cli-archive");
             try
             {
@@ -231,7 +234,7 @@ namespace Brametra.Tests
         {
             string url = TestEnvironment.NewEwsStore("cli-clear.test", "alice@cli-clear.test:secret", "bob@cli-clear.test:bobpw");
             FileDestinationTests.SeedMailbox(url, "alice@cli-clear.test", "secret");
-            EwsApi.ExchangeService bob = Login(url, "bob@cli-clear.test", "bobpw");
+            EwsApi.ExchangeService bob = TestEnvironment.EwsLogin(url, "bob@cli-clear.test", "bobpw");
             new EwsApi.EmailMessage(bob) { Subject = "Bob's own mail" }.Save(EwsApi.WellKnownFolderName.Inbox);
             string dir = TestEnvironment.NewTempDir("cli-clear");
             try
@@ -268,15 +271,7 @@ namespace Brametra.Tests
 
                 string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(outDir, "Announcements"), "*.xml").Single());
                 Assert.Contains("<Subject>Office closed Friday</Subject>", mail);
-
-                Collection<UserMailbox> mailboxes = null;
-                TestEnvironment.OnNewThread(() =>
-                {
-                    MailCopier copier = new MailCopier(0, "Task: 0", dir, BrametraLogger.LoggingLevel.NONE, "", "", "", true);
-                    copier.ConnectToSource(parser.SourceConfig, null, false);
-                    copier.GetMailboxesAndGroups(out mailboxes, out List<Group> groups, out List<Group> securityGroups);
-                });
-                Assert.Contains(mailboxes, m => m.Name == "PublicFolders" && m.RecipientType == "PublicFolderMailbox");
+                Assert.Contains(ListMailboxes(parser, dir), m => m.Name == "PublicFolders" && m.RecipientType == "PublicFolderMailbox");
             }
             finally
             {

@@ -26,9 +26,7 @@ namespace Brametra.Tests
         /// </summary>
         internal static void SeedMailbox(string url, string smtp, string password)
         {
-            ExchangeService service = new ExchangeService();
-            service.Credentials = new WebCredentials(smtp, password);
-            service.Url = new Uri(url);
+            ExchangeService service = TestEnvironment.EwsLogin(url, smtp, password);
             ExtendedPropertyDefinition sent = new ExtendedPropertyDefinition(0x0039, MapiPropertyType.SystemTime);
 
             EmailMessage report = new EmailMessage(service) { Subject = "Quarterly report", Body = new MessageBody(BodyType.Text, "numbers inside") };

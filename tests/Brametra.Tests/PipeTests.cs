@@ -170,7 +170,7 @@ namespace Brametra.Tests
         private static string NewStoreWithMail(string host)
         {
             string url = TestEnvironment.NewEwsStore(host, "alice@example.com:secret", "bob@example.com:bobpw");
-            ExchangeService service = new ExchangeService { Url = new Uri(url), Credentials = new WebCredentials("alice@example.com", "secret") };
+            ExchangeService service = TestEnvironment.EwsLogin(url, "alice@example.com", "secret");
             EmailMessage message = new EmailMessage(service) { Subject = "Pipe test mail", Body = new MessageBody(BodyType.Text, "Hello") };
             message.ToRecipients.Add("alice@example.com");
             message.Save(new FolderId(WellKnownFolderName.Inbox));
@@ -262,7 +262,7 @@ namespace Brametra.Tests
                     }
                     else
                     {
-                        ExchangeService bob = new ExchangeService { Url = new Uri(url), Credentials = new WebCredentials("bob@example.com", "bobpw") };
+                        ExchangeService bob = TestEnvironment.EwsLogin(url, "bob@example.com", "bobpw");
                         FindItemsResults<Item> found = bob.FindItems(WellKnownFolderName.Inbox, new ItemView(10));
                         Assert.Equal("Pipe test mail", found.Items.Single().Subject);
                     }

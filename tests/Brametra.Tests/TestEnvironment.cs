@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 
+using Microsoft.Exchange.WebServices.Data;
 using Newtonsoft.Json;
 
 namespace Brametra.Tests
@@ -79,6 +80,14 @@ namespace Brametra.Tests
                 password = m.Split(':')[1]
             })));
             return string.Format("https://{0}/EWS/Exchange.asmx", host);
+        }
+
+        /// <summary>
+        /// An EWS API client logged into a mailbox of a stand-in store, to seed it or read it back.
+        /// </summary>
+        internal static ExchangeService EwsLogin(string url, string smtp, string password)
+        {
+            return new ExchangeService { Url = new Uri(url), Credentials = new WebCredentials(smtp, password) };
         }
     }
 }
