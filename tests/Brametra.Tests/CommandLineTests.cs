@@ -119,6 +119,20 @@ namespace Brametra.Tests
             return mailboxes;
         }
 
+        /// <summary>
+        /// A stand-in store whose public folders hold "Announcements" with one mail.
+        /// </summary>
+        private static string PublicFoldersStore(string host, string smtp)
+        {
+            string url = TestEnvironment.NewEwsStore(host, smtp + ":secret");
+            string publicDir = Path.Combine(TestEnvironment.EwsRoot, host, "public");
+            Directory.CreateDirectory(Path.Combine(publicDir, "items"));
+            File.WriteAllText(Path.Combine(publicDir, "folders.json"), "[{\"id\": \"root\", \"displayName\": \"\", \"wellKnown\": \"PublicFoldersRoot\"}, "
+                + "{\"id\": \"news\", \"parentId\": \"root\", \"displayName\": \"Announcements\", \"folderClass\": \"IPF.Note\"}]");
+            EwsStoreSeed.Item(publicDir, "news", "EmailMessage", "IPM.Note", new JObject { ["item:Subject"] = "Office closed Friday" }, new JArray(), new JArray());
+            return url;
+        }
+
         [Fact]
         public void GetMailboxesListListsTheMailboxesOfTheStore()
         {
@@ -255,12 +269,7 @@ namespace Brametra.Tests
         public void CopyOfPublicFoldersToXmlWritesTheirItemsAndListsThem()
         {
             string smtp = "alice@cli-public.test";
-            string url = TestEnvironment.NewEwsStore("cli-public.test", smtp + ":secret");
-            string publicDir = Path.Combine(TestEnvironment.EwsRoot, "cli-public.test", "public");
-            Directory.CreateDirectory(Path.Combine(publicDir, "items"));
-            File.WriteAllText(Path.Combine(publicDir, "folders.json"), "[{\"id\": \"root\", \"displayName\": \"\", \"wellKnown\": \"PublicFoldersRoot\"}, "
-                + "{\"id\": \"news\", \"parentId\": \"root\", \"displayName\": \"Announcements\", \"folderClass\": \"IPF.Note\"}]");
-            EwsStoreSeed.Item(publicDir, "news", "EmailMessage", "IPM.Note", new JObject { ["item:Subject"] = "Office closed Friday" }, new JArray(), new JArray());
+            string url = PublicFoldersStore("cli-public.test", smtp);
             string dir = TestEnvironment.NewTempDir("cli-public");
             try
             {
@@ -272,6 +281,27 @@ namespace Brametra.Tests
                 string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(outDir, "Announcements"), "*.xml").Single());
                 Assert.Contains("<Subject>Office closed Friday</Subject>", mail);
                 Assert.Contains(ListMailboxes(parser, dir), m => m.Name == "PublicFolders" && m.RecipientType == "PublicFolderMailbox");
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void CopyOfPublicFoldersToCsvWritesThemToAFileOfTheirOwn()
+        {
+            string smtp = "alice@cli-public-csv.test";
+            string url = PublicFoldersStore("cli-public-csv.test", smtp);
+            string dir = TestEnvironment.NewTempDir("cli-public-csv");
+            try
+            {
+                string outDir = Path.Combine(dir, "out");
+                Export(ParseValid("--src_type=EWS", "--src_url=" + url, "--src_user=" + smtp, "--src_password=secret",
+                    "--download_public_folders", "--dest_type=CSV", "--dest_path=" + outDir), dir);
+
+                Assert.Contains(",Office closed Friday,", File.ReadAllLines(Path.Combine(outDir, "Public folders-items.csv"))[1]);
+                Assert.Equal("Public folders", File.ReadAllText(Path.Combine(outDir, "Public folders-description.txt")));
             }
             finally
             {

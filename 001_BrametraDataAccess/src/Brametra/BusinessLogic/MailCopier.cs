@@ -1449,6 +1449,13 @@ namespace Brametra.BusinessLogic
                 pstConfigDest.StorageName = "Public folders";
             }
 
+            CsvConfig csvConfigDest = dest_.Config as CsvConfig;
+            if (csvConfigDest != null)
+            {
+                csvConfigDest.FilePath = Path.Combine(csvConfigDest.FolderPath, "Public folders" + csvConfigDest.FileExtension);
+                csvConfigDest.Username = "Public folders";
+            }
+
             ewsConfigSource.DownloadMode = EwsConfig.DownloadModes.DownloadMainMailbox;
 
             SendProgress("Downloading Public folders.", false, "", false);
