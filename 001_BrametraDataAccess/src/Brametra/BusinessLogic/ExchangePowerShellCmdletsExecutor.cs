@@ -255,7 +255,7 @@ namespace Brametra.BusinessLogic
                     _isOffice365 = true;
                     return "https://outlook.office365.com/powershell-liveid/";
 
-                case "office365China":
+                case "office365china":
                     return "https://partner.outlook.cn/PowerShell";
 
                 default:
@@ -498,6 +498,7 @@ namespace Brametra.BusinessLogic
 
             if (_ps != null)
             {
+                _ps.Runspace?.Dispose();
                 _ps.Dispose();
                 _ps = null;
             }
