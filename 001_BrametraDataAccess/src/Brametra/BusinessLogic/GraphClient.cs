@@ -139,35 +139,41 @@ namespace Brametra.BusinessLogic
             var members = new Collection<UserMailbox>();
 
             // https://graph.microsoft.com/v1.0/groups/<group id>/members
-            var request = (HttpWebRequest)WebRequest.Create("https://graph.microsoft.com/v1.0/groups/" + group.Identity + "/members");
-            request.Method = "GET";
-            request.Headers.Add("Authorization", "Bearer " + _config.graphOAuth2Credentials.AccessToken);
-            try
+            string graphUrl = "https://graph.microsoft.com/v1.0/groups/" + group.Identity + "/members";
+            while (!string.IsNullOrEmpty(graphUrl))
             {
-                // Only one response is read here. No @odata.nextLink is followed.
-                dynamic jsonObject = JObject.Parse(new System.IO.StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream()).ReadToEnd());
-                foreach (var item in jsonObject.value)
+                var request = (HttpWebRequest)WebRequest.Create(graphUrl);
+                graphUrl = null;
+                request.Method = "GET";
+                request.Headers.Add("Authorization", "Bearer " + _config.graphOAuth2Credentials.AccessToken);
+                try
                 {
-                    string email = (string) item.mail;
-                    // Members without a mail address are skipped. The display name falls back to
-                    // the address.
-                    if (!string.IsNullOrEmpty(email))
+                    // A missing nextLink casts to null, which ends the loop after the last page.
+                    dynamic jsonObject = JObject.Parse(new System.IO.StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream()).ReadToEnd());
+                    graphUrl = (string) jsonObject["@odata.nextLink"];
+                    foreach (var item in jsonObject.value)
                     {
-                        string id = (string)item.id;
-                        string displayName = (string)item.displayName;
-                        members.Add(new UserMailbox(
-                            string.IsNullOrEmpty(displayName) ? email : displayName,
-                            email,"", // Type could be either UserMailbox or SharedMailbox
-                            "UserMailbox", // The risk is this mailbox is a shared mailbox and fixed elsewhere.
-                            id));
+                        string email = (string) item.mail;
+                        // Members without a mail address are skipped. The display name falls back to
+                        // the address.
+                        if (!string.IsNullOrEmpty(email))
+                        {
+                            string id = (string)item.id;
+                            string displayName = (string)item.displayName;
+                            members.Add(new UserMailbox(
+                                string.IsNullOrEmpty(displayName) ? email : displayName,
+                                email,"", // Type could be either UserMailbox or SharedMailbox
+                                "UserMailbox", // The risk is this mailbox is a shared mailbox and fixed elsewhere.
+                                id));
+                        }
                     }
                 }
-            }
-            catch (Exception e)
-            {
-                _logger.LogWarning($"Cannot get a list of the mailboxes in the group {group.DisplayName}: {e}");
-                // Rethrown so that the caller's wrapper can refresh tokens and retry.
-                throw new Exception("Cannot get a list of the mailboxes in the group " + group.DisplayName + ": " + e.Message);
+                catch (Exception e)
+                {
+                    _logger.LogWarning($"Cannot get a list of the mailboxes in the group {group.DisplayName}: {e}");
+                    // Rethrown so that the caller's wrapper can refresh tokens and retry.
+                    throw new Exception("Cannot get a list of the mailboxes in the group " + group.DisplayName + ": " + e.Message);
+                }
             }
 
             return members;
