@@ -59,6 +59,7 @@ namespace Brametra.BusinessLogic
 							BrametraFolder sourceRootFolder = source_.OpenMailbox().GetRootFolder();
 							// Only the first mailbox found at the destination is compared.
 							BrametraFolder destRootFolder = dest_.FindMailboxes().Mailboxes[0].GetRootFolder();
+							pi_ = new ComparisonProgressInformation();
 							CompareFolders(sourceRootFolder.Id, destRootFolder.Id, pi_.Root);
 						}
 						SafeCloseDataService(dest_);
@@ -73,6 +74,8 @@ namespace Brametra.BusinessLogic
 						logger_.LogError(ex);
 						SafeCloseDataService(dest_);
 						SafeCloseDataService(source_);
+						sourceFolderItems_ = null;
+						destFolderItems_ = null;
 						SendProgress("Waiting before next attempt to connect...");
 						WaitBeforeNextAttempt(120);
 					}
@@ -354,12 +357,18 @@ namespace Brametra.BusinessLogic
 			folderView.PropertySet.Add(BrametraFolderSchema.HasSubfolders);
 			folderView.PropertySet.Add(BrametraFolderSchema.TotalCount);
 			folderView.PropertySet.Add(BrametraFolderSchema.FolderClass);
+			BrametraFindFoldersResults page;
 			do
 			{
-				subfolders = dataservice.FindFolders(sourceFolderId, folderView);
+				page = dataservice.FindFolders(sourceFolderId, folderView);
+				if (subfolders == null)
+					subfolders = page;
+				else
+					foreach (BrametraFolder folder in page)
+						subfolders.Folders.Add(folder);
 				folderView.Offset += 300;
 			}
-			while (subfolders.MoreAvailable);
+			while (page.MoreAvailable);
 			return subfolders;
 		}
 
