@@ -34,9 +34,11 @@ namespace Brametra.BusinessLogic
 			LoadConfigFromIni();
 
 			// Thread names prefix the connection error messages. In .NET Framework a thread's Name
-			// can be set only once, so creating a second instance on the same thread throws
-			// InvalidOperationException.
-			Thread.CurrentThread.Name = "Main thread";
+			// can be set only once, so it is set only when the thread has no name yet.
+			if (Thread.CurrentThread.Name == null)
+			{
+				Thread.CurrentThread.Name = "Main thread";
+			}
 		}
 
 		private void LoadConfigFromIni()
