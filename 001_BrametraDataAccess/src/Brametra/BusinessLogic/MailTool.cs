@@ -99,7 +99,7 @@ namespace Brametra.BusinessLogic
         /// </summary>
         public bool Stop()
         {
-            logger_.LogInfo("Stopping...");
+            logger_?.LogInfo("Stopping...");
 
             if (State == States.Stopped)
                 return true;
