@@ -160,9 +160,9 @@ namespace Brametra.BusinessLogic
 			}
 			catch (System.Exception ex)
 			{
-				// On failure this answers with the plural bind response type, not
+				// On failure this answers with the single-item bind response type,
 				// SourceBindToItemResponse.
-				_responseQueue.Put(new SourceBindToItemsResponse(ex));
+				_responseQueue.Put(new SourceBindToItemResponse(ex));
 			}
 		}
 
