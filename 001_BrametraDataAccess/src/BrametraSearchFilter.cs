@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using Brametra.DataAccess.Common;
 
 namespace Brametra.DataAccess
@@ -70,7 +71,7 @@ namespace Brametra.DataAccess
             }
 
             /// <summary>
-            /// The value goes in as raw text, and the two modes are written as their enum names.
+            /// The value goes in as escaped text, and the two modes are written as their enum names.
             /// </summary>
             internal override string SaveToXml()
             {
@@ -92,7 +93,7 @@ namespace Brametra.DataAccess
                 xml.Append(ComparisonMode);
                 xml.Append("</ComparisonMode>");
                 xml.Append("<Value>");
-                xml.Append(this.value);
+                xml.Append(SecurityElement.Escape(this.value));
                 xml.Append("</Value>");
 
                 xml.Append("</SearchFilter>");
