@@ -35,7 +35,11 @@ namespace Brametra.DataAccess.CSV
             // QuickContactの場合、添付ファイルの内容も XML に保存する
             foreach (var attachment in item.Attachments)
             {
-                (attachment as BrametraFileAttachment).SaveContentToXml = true;
+                var fileAttachment = attachment as BrametraFileAttachment;
+                if (fileAttachment != null)
+                {
+                    fileAttachment.SaveContentToXml = true;
+                }
             }
 
             // 固有プロパティ
