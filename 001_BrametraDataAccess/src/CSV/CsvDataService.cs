@@ -173,7 +173,9 @@ namespace Brametra.DataAccess.CSV
 
             // Creates any missing directories on the path, so the description file and the CSV can
             // be written to a new folder.
-            Directory.CreateDirectory(Path.GetDirectoryName(_csvConfig.FilePath));
+            var directoryName = Path.GetDirectoryName(_csvConfig.FilePath);
+            if (!string.IsNullOrEmpty(directoryName))
+                Directory.CreateDirectory(directoryName);
 
             // записываем описание файла
             File.WriteAllText(_csvConfig.FilePath.Replace("-items.csv", "-description.txt"), $"{_csvConfig.Username}");
