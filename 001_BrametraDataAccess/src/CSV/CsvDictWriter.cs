@@ -137,7 +137,7 @@ namespace Brametra.DataAccess.CSV
         }
 
         /// <summary>
-        /// The finalizer also reaches Close, and so touches the stream objects.
+        /// The finalizer does not reach Close, so it never touches the stream objects.
         /// </summary>
         ~CsvDictWriter()
         {
@@ -150,7 +150,8 @@ namespace Brametra.DataAccess.CSV
                 return;
 
             // マネージリソースを破棄するコードを記述する。
-            this.Close();
+            if (disposing)
+                this.Close();
 
             this.disposed = true;
         }
