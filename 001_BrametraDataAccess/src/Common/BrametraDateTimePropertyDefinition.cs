@@ -101,9 +101,12 @@ namespace Brametra.DataAccess.Common
             sb.Append("<");
             sb.Append(name);
             sb.Append(">");
-            // The value's clock time is written with no conversion to UTC, while ParseString
-            // treats this text as UTC.
-            sb.Append(dt.ToString("yyyyMMdd HH:mm:ss"));
+            // A local value is converted to UTC, since ParseString treats this text as UTC.
+            if (dt.Kind == DateTimeKind.Local)
+            {
+                dt = dt.ToUniversalTime();
+            }
+            sb.Append(dt.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture));
             sb.Append("</");
             sb.Append(name);
             sb.Append(">");
