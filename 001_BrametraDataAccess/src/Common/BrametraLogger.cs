@@ -77,9 +77,9 @@ namespace Brametra.DataAccess.Common
 
         private void RemoveOldFiles()
         {
-            // Only files matching "Email*.log" are considered. Names built here begin with
-            // "Task-", so they do not match this pattern.
-            List<string> files = new List<string>(Directory.EnumerateFiles(logsDir_, "Email*.log"));
+            // Only files matching "Task-*-Email-*.log" are considered, which is the form of the
+            // names built here.
+            List<string> files = new List<string>(Directory.EnumerateFiles(logsDir_, "Task-*-Email-*.log"));
 
             if (files.Count == 0)
                 return;
