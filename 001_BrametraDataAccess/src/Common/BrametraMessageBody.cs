@@ -57,7 +57,7 @@ namespace Brametra.DataAccess.Common
 
         /// <summary>
         /// Only non-null bodies are written, so a null form stays null after a save and load.
-        /// InternetCodepage and NativeBody are not written, so they are lost on a round trip.
+        /// InternetCodepage and NativeBody are written when set.
         /// </summary>
         internal override string SaveToXml(string xmlElementName)
         {
@@ -71,6 +71,10 @@ namespace Brametra.DataAccess.Common
                 xml.Append(BrametraWrappedStringPropertyDefinition.SaveToXml("Html", Html));
             if (RtfCompressed != null)
                 xml.Append(BrametraWrappedStringPropertyDefinition.SaveToXml("RtfCompressed", Convert.ToBase64String(RtfCompressed)));
+            if (InternetCodepage != null)
+                xml.Append(BrametraWrappedStringPropertyDefinition.SaveToXml("InternetCodepage", InternetCodepage.Value.ToString()));
+            if (NativeBody != null)
+                xml.Append(BrametraWrappedStringPropertyDefinition.SaveToXml("NativeBody", NativeBody.Value.ToString()));
 
             xml.Append("</" + xmlElementName + ">");
 
@@ -135,12 +139,18 @@ namespace Brametra.DataAccess.Common
         }
 
         /// <summary>
-        /// This is the reference-based hash, so two bodies that are Equals can still hash
-        /// differently in a dictionary or set.
+        /// The hash is built from PlainText and Html, so two bodies that are Equals hash
+        /// the same in a dictionary or set.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (PlainText != null ? PlainText.GetHashCode() : 0);
+                hash = hash * 31 + (Html != null ? Html.GetHashCode() : 0);
+                return hash;
+            }
         }
 
         #endregion
