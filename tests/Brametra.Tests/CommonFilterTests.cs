@@ -59,7 +59,7 @@ namespace Brametra.Tests
         [InlineData("Yesterday", -1, -1)]
         [InlineData("today", 0, 0)]
         [InlineData("Tomorrow", 1, 1)]
-        [InlineData("in the last 7 days", -7, -1)]
+        [InlineData("in the last 7 days", -7, 0)]
         [InlineData("in the next 7 days", 0, 6)]
         public void RelativeDayConditions(string condition, int first, int last)
         {

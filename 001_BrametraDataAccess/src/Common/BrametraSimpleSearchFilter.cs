@@ -196,8 +196,8 @@ namespace Brametra.DataAccess.Common
             switch (Condition.Name)
             {
                 case "Yesterday":
-                    // On becomes an exact IsEqualTo against midnight. It matches only values
-                    // stored exactly at 00:00, not the whole day.
+                    // On becomes a range from that midnight up to the next one, excluded, so it
+                    // matches the whole day.
                     simpleDateTimeFilter.On = DateTime.Today.AddDays(-1);
                     break;
                 case "Today":
@@ -209,10 +209,10 @@ namespace Brametra.DataAccess.Common
                 case "in the last 7 days":
                     var today = DateTime.Today;
                     simpleDateTimeFilter.After = today.AddDays(-7);
-                    // The range is the seven days before today, with today itself excluded,
-                    // because Before becomes a strict less-than. Items from earlier today do not
-                    // match.
-                    simpleDateTimeFilter.Before = today;
+                    // The range is the seven days before today plus today itself. Before becomes
+                    // a strict less-than, so it is set to the next midnight to include all of
+                    // today.
+                    simpleDateTimeFilter.Before = today.AddDays(1);
                     break;
                 case "in the next 7 days":
                     var today1 = DateTime.Today;
@@ -740,7 +740,9 @@ namespace Brametra.DataAccess.Common
                 // Before, so the order here only matters if that invariant were broken.
                 if (On != null)
                 {
-                    return new BrametraSearchFilter.IsEqualTo(brametraPropertyDefinition, On);
+                    return new BrametraSearchFilter.SearchFilterCollection(BrametraLogicalOperator.And,
+                        new BrametraSearchFilter.IsGreaterThanOrEqualTo(brametraPropertyDefinition, On),
+                        new BrametraSearchFilter.IsLessThan(brametraPropertyDefinition, On.Value.AddDays(1)));
                 }
                 else if (After != null)
                 {
