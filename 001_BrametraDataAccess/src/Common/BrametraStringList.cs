@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Text;
 using System.Collections;
+using System.Security;
 
 namespace Brametra.DataAccess.Common
 {
@@ -147,7 +148,7 @@ namespace Brametra.DataAccess.Common
         }
 
         /// <summary>
-        /// Each item is written as a String element with its text inserted as it stands.
+        /// Each item is written as a String element with its text escaped for XML.
         /// </summary>
         internal override string SaveToXml(string xmlElementName)
         {
@@ -157,7 +158,7 @@ namespace Brametra.DataAccess.Common
             foreach (var item in this.items)
             {
                 xml.Append("<String>");
-                xml.Append(item);
+                xml.Append(SecurityElement.Escape(item));
                 xml.Append("</String>");
             }
             xml.Append("</" + xmlElementName + ">");
