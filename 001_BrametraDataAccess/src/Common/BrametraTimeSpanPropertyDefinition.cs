@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace Brametra.DataAccess.Common
@@ -20,7 +21,7 @@ namespace Brametra.DataAccess.Common
             {
                 // Written as total minutes with fractions kept: 90 seconds gives 1.5. Any
                 // non-TimeSpan value, null included, gives an empty element.
-                sb.Append(((TimeSpan)value).TotalMinutes);
+                sb.Append(((TimeSpan)value).TotalMinutes.ToString(CultureInfo.InvariantCulture));
             }
             sb.Append("</");
             sb.Append(this.Name);
