@@ -212,9 +212,13 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms.iCalendar
 
         private void AddProperty_X_MICROSOFT_CDO_IMPORTANCE()
         {
-            // This writes the raw enum number. Unlike PRIORITY, it reads Importance without
-            // checking HasValue.
-            AddContentLine("X-MICROSOFT-CDO-IMPORTANCE", ((int)appointment_.Importance).ToString());
+            // This writes the raw enum number. Like PRIORITY, it writes nothing when Importance
+            // has no value.
+            if (!appointment_.Importance.HasValue)
+            {
+                return;
+            }
+            AddContentLine("X-MICROSOFT-CDO-IMPORTANCE", ((int)appointment_.Importance.Value).ToString());
         }
 
         // 予定の「リマインダーを表示する」がfalseの場合はVALARMを出力しない. ONならTRIGGERの値は「開始時刻の何分前」という形で決定する.
