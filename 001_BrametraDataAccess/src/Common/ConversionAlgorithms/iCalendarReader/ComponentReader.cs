@@ -100,6 +100,7 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms.iCalendarReader
                                 }
                             }
                             else if (text[index] == ';') { index = ReadProperty(text, index - word.Length); }
+                            else { index++; }
 
                             // 単語をクリア.
                             word.Clear();
