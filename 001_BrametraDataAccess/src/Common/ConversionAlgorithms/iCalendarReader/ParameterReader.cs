@@ -55,10 +55,8 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms.iCalendarReader
                             if (q != -1)
                             {
                                 word.Append(text.Substring(index + 1, q - index - 1));
-                                // This moves past both quotes only because word was empty before
-                                // the quote. Text already gathered before the quote would skew the
-                                // index.
-                                index += word.Length + 2;   // 2 for begin and end quote.
+                                // This moves past the closing quote, whatever was gathered before it.
+                                index = q + 1;
                             }
                             else { throw new ArgumentException("Cannot parse the text. '\"' expected but the end of text found."); }
                         }
