@@ -94,8 +94,8 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms.iCalendarReader
                             // content line may be folded, process CRLF
                             if ((text[index] == ' ') || (text[index] == '\t'))
                             {
-                                // skip chars till the first char of folded line
-                                index = SkipSpaces(text, index);
+                                // skip the single fold char, the rest belongs to the folded line
+                                ++index;
                                 // append folded line
                                 state = UnfoldingState.sAppend;
                             }
