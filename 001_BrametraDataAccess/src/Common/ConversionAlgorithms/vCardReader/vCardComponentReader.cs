@@ -92,6 +92,7 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms.vCardReader
                                 else { index = ReadProperty(text, index - word.Length); }
                             }
                             else if (text[index] == ';') { index = ReadProperty(text, index - word.Length); }
+                            else { index++; }
 
                             // 単語をクリア.
                             word.Clear();
