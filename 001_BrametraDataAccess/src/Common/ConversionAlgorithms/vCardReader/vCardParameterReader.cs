@@ -67,10 +67,8 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms.vCardReader
                             if (q != -1)
                             {
                                 word.Append(text.Substring(index + 1, q - index - 1));
-                                // This moves past both quotes only because word was empty before
-                                // the quote. Text already gathered before a quote would skew the
-                                // index.
-                                index += word.Length + 2;
+                                // This moves past the closing quote.
+                                index = q + 1;
                             }
                             else { throw new ArgumentException("Cannot parse the text. '\"' expected but the end of text found."); }
                         }
