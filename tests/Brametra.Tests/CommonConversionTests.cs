@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -129,8 +130,8 @@ namespace Brametra.Tests
         // The first home and work ADR wins; an ADR without TYPE is a work address.
         [InlineData("ADR:;;s1;c1;;;\r\nADR;TYPE=work:;;s2;c2;;;\r\nADR;TYPE=home:;;s3;c3;r3;p3;n3\r\n",
             "BusinessAddressStreet=s1|BusinessAddressCity=c1|HomeAddressStreet=s3|HomeAddressCity=c3|HomeAddressState=r3|HomeAddressPostalCode=p3|HomeAddressCountryOrRegion=n3")]
-        // A date that is not yyyyMMdd is dropped; the rest of the card is still read.
-        [InlineData("BDAY:1980-03-07\r\nFN:Eve\r\n", "DisplayName=Eve")]
+        // A date is read in the basic or the dashed form.
+        [InlineData("BDAY:1980-03-07\r\nFN:Eve\r\n", "Birthday=03/07/1980 00:00:00|DisplayName=Eve")]
         // Folded lines are joined; escaped newlines become CRLF.
         [InlineData("FN:Ev\r\n e\r\nNOTE:a\\nb\r\n", "DisplayName=Eve|Body=a\r\nb")]
         public void VCardFieldsFillTheirSlots(string lines, string expected)
@@ -140,7 +141,7 @@ namespace Brametra.Tests
             var actual = read.PropertyBag.Properties
                 .Where(p => p.Key != BrametraItemSchema.ItemClass && p.Key != BrametraItemSchema.Attachments
                     && !(p.Value is BrametraMessageBody && ((BrametraMessageBody)p.Value).PlainText == null))
-                .Select(p => p.Key.Name + "=" + (p.Value is BrametraMessageBody ? ((BrametraMessageBody)p.Value).PlainText : p.Value))
+                .Select(p => p.Key.Name + "=" + (p.Value is BrametraMessageBody ? ((BrametraMessageBody)p.Value).PlainText : Convert.ToString(p.Value, CultureInfo.InvariantCulture)))
                 .OrderBy(s => s, StringComparer.Ordinal);
             Assert.Equal(expected.Split('|').OrderBy(s => s, StringComparer.Ordinal), actual);
         }

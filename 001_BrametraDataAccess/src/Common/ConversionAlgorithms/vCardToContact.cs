@@ -376,9 +376,9 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms
 
         private DateTime ParseDateProperty(string value)
         {
-            // Accepts only eight digits with no separators, so a value like "1980-03-07" fails to
-            // parse and is dropped.
-            return DateTime.ParseExact(value, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
+            // Accepts eight digits with no separators or the dashed form such as "1980-03-07".
+            return DateTime.ParseExact(value, new string[] { "yyyyMMdd", "yyyy-MM-dd" },
+                System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None);
         }
 
         private void ParseType_X_MS_ANNIVERSARY(vCardReader.vCardPropertyReader prop)
@@ -399,6 +399,9 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms
             if (prop.Parameters.Count > 0) { type = prop.Parameters[0].Value.ToLower(); }
             switch (type)
             {
+                case "home":
+                case "work":
+                case "pref":
                 case "internet":
                     if (!assignedProperties_.Contains(BrametraContactSchema.Email1EmailAddress))
                     {
