@@ -306,7 +306,7 @@ namespace Brametra.DataAccess.Common
     PidTagReadReceiptEmailAddress = 1076494367u,
     PidTagReadReceiptName = 1076559903u,
     PidTagSenderSimpleDispName = 1076887583u,
-    PidTagSentRepresentingSimpleDispName = 1074790431u,
+    PidTagSentRepresentingSimpleDispName = 1076953119u,
     PidTag_0x4034001F = 1077149727u,
     PidTag_0x4035001F = 1077215263u,
     PidTag_0x4036001F = 1077280799u,
