@@ -44,7 +44,7 @@ namespace Brametra.DataAccess.EDB
             {
                 if (!ToSkipProperty(kvp.Key))
                 {
-                    if (kvp.Value is ValueType)
+                    if (kvp.Value == null || kvp.Value is ValueType)
                     {
                         brametraPropertyBag[kvp.Key] = kvp.Value;
                     }
