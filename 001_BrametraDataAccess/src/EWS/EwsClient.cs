@@ -140,9 +140,17 @@ namespace Brametra.DataAccess.EWS
         {
             if (_ewsConfig.TrustAnyCertificate)
             {
+                var trustedHost = new Uri(_ewsConfig.Url).Host;
+                var previousCallback = ServicePointManager.ServerCertificateValidationCallback;
                 ServicePointManager.ServerCertificateValidationCallback =
                     new RemoteCertificateValidationCallback
-                    ((obj, certificate, chain, errors) => { return true; });
+                    ((obj, certificate, chain, errors) =>
+                    {
+                        var request = obj as HttpWebRequest;
+                        if (request != null && string.Equals(request.RequestUri.Host, trustedHost, StringComparison.OrdinalIgnoreCase))
+                            return true;
+                        return previousCallback != null ? previousCallback(obj, certificate, chain, errors) : errors == SslPolicyErrors.None;
+                    });
             }
         }
 
@@ -155,13 +163,12 @@ namespace Brametra.DataAccess.EWS
             CheckIsInvalidUsernameOrPasswordException(ex);
             CheckIfProcessingFolderException(ex);
             CheckIsServerBusyException(ex);
+            CheckIsCertificateInvalidException(ex);
             CheckIsConnectionException(ex);
 
             ServiceResponseException serviceResponseException = ex as ServiceResponseException;
             if (serviceResponseException != null && serviceResponseException.ErrorCode == ServiceError.ErrorMessageSizeExceeded)
                 throw new BrametraMessageSizeExceededException("");
-
-            CheckIsCertificateInvalidException(ex);
 
             throw new BrametraException("", ex);
         }
