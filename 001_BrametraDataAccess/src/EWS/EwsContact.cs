@@ -1865,6 +1865,7 @@ namespace Brametra.DataAccess.EWS
                 newAttav.Name = "ContactPicture.jpg";
                 newAttav.ContentType = "image/jpeg";
                 newAttav.Content = value;
+                newAttav.IsContactPhoto = true;
                 // The attachment is only added to the item's attachment collection here. Nothing
                 // in this setter saves it to the server.
                 this.Attachments.AddAttachment(newAttav);
