@@ -1381,8 +1381,8 @@ namespace Brametra.DataAccess.EWS
         {
             foreach (String contain in strings)
             {
-                if ((emailAddress.Name != null && emailAddress.Name.IndexOf(contain) != -1)
-                    || (emailAddress.Address != null && emailAddress.Address.IndexOf(contain) != -1))
+                if ((emailAddress.Name != null && emailAddress.Name.IndexOf(contain, StringComparison.InvariantCultureIgnoreCase) != -1)
+                    || (emailAddress.Address != null && emailAddress.Address.IndexOf(contain, StringComparison.InvariantCultureIgnoreCase) != -1))
                 {
                     return true;
                 }
@@ -1406,7 +1406,7 @@ namespace Brametra.DataAccess.EWS
             }
             if (simpleSearchFilter.Cc.Contains.Count > 0 || simpleSearchFilter.Cc.DoesNotContain.Count > 0)
             {
-                itemView.PropertySet.Add(EmailMessageSchema.CcRecipients);
+                itemView.PropertySet.Add(ItemSchema.DisplayCc);
                 useClientSideFiltering = true;
             }
             if (simpleSearchFilter.Bcc.Contains.Count > 0 || simpleSearchFilter.Bcc.DoesNotContain.Count > 0)
