@@ -370,16 +370,31 @@ namespace Brametra.DataAccess.IMAP
 
         internal void LoginUsingOAuth2(string oAuth2BearerToken)
         {
-            // A null raw reply is the only failure signal here; a reply the server rejects with NO
-            // still counts as success.
-            bool success = imap_.SendRawCommand("AUTHENTICATE XOAUTH2 " + oAuth2BearerToken) != null;
+            // A null raw reply, or a tagged NO or BAD reply from the server, counts as failure.
+            string reply = imap_.SendRawCommand("AUTHENTICATE XOAUTH2 " + oAuth2BearerToken);
+            bool success = reply != null;
             if (!success)
             {
                 ThrowBrametraException();
             }
 
             SaveSessionLog();
+            if (IsRejectedReply(reply))
+            {
+                throw new BrametraAuthenticationException("Invalid or expired OAuth2 token.");
+            }
             Capability();
+        }
+
+        private static bool IsRejectedReply(string reply)
+        {
+            var lines = reply.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            if (lines.Length == 0)
+            {
+                return false;
+            }
+            var parts = lines[lines.Length - 1].Split(' ');
+            return parts.Length > 1 && (string.Equals(parts[1], "NO", StringComparison.OrdinalIgnoreCase) || string.Equals(parts[1], "BAD", StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
