@@ -1067,6 +1067,7 @@ namespace Brametra.DataAccess.IMAP
                 var newFileAttachment = new BrametraFileAttachment(this);
                 newFileAttachment.Name = "ContactPicture.jpg";
                 newFileAttachment.ContentType = "image/jpeg";
+                newFileAttachment.IsContactPhoto = true;
                 newFileAttachment.Content = value;
                 // The new attachment is added to the list only after its name, type and content
                 // are set, so the list never holds a half-filled photo entry from this setter.
