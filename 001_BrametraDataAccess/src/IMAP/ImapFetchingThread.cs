@@ -260,13 +260,15 @@ namespace Brametra.DataAccess.IMAP
                                     itemIdsToLoadAgain.Add(itemId);
                             }
                             // Something is wrong, put back the requests to the back end again
+                            int previousAttemptCount = request.AttemptCount;
                             request = new ImapFetchingRequest(request.FolderId, itemIdsToLoadAgain);
+                            request.AttemptCount = previousAttemptCount;
                             // If the missing UIDs are due to a timeout, throwing lets
                             // HandleException retry or split the shrunk request instead of just
                             // queuing it again.
                             if (imapClient_.IsTimeoutError())
                                 throw new BrametraTimeoutException();
-                            itemsToFetchQueue_.Put(request);
+                            HandleException(request, null);
                         }
                     }
                     else
