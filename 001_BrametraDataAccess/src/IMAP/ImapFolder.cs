@@ -29,6 +29,9 @@ namespace Brametra.DataAccess.IMAP
 					flags_.Add(flag.ToLower());
 				}
 			}
+
+			DetermineIsInternalFolder();
+			DetermineIsWellknownFolder();
 		}
 
 		/// <summary>
