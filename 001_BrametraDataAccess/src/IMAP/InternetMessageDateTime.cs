@@ -90,9 +90,12 @@ internal class InternetMessageDateTime
                 return false;
         }
 
-        // The day is not range-checked here; an impossible date like 31 Feb makes the DateTime
-        // constructor throw.
+        // The day is range-checked against the month; an impossible date like 31 Feb fails the parse.
         int day = int.Parse(match.Groups["day"].Value);
+        if (day < 1 || day > DateTime.DaysInMonth(year, month))
+        {
+            return false;
+        }
         
         int hour = int.Parse(match.Groups["hour"].Value);
         if (hour < 0 || hour > 23)
