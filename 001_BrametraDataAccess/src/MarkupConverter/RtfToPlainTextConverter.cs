@@ -12,14 +12,17 @@ namespace MarkupConverter
             // The compressed body is decompressed first; the box only reads uncompressed rich
             // text.
             byte[] RTF = RtfDecompressor.Decompress(compressedRtf, true);
-            var rtBox = new RichTextBox();
-            var st = new MemoryStream(RTF);
-            rtBox.LoadFile(st, RichTextBoxStreamType.RichText);
-            return rtBox.Text;
+            using (var rtBox = new RichTextBox())
+            using (var st = new MemoryStream(RTF)) {
+                rtBox.LoadFile(st, RichTextBoxStreamType.RichText);
+                return rtBox.Text;
+            }
         }
 
         public static string Convert(string rtfString) {
-            return new RichTextBox { Rtf = rtfString }.Text;
+            using (var rtBox = new RichTextBox { Rtf = rtfString }) {
+                return rtBox.Text;
+            }
         }
     }
 }
