@@ -1111,10 +1111,11 @@ namespace Brametra.DataAccess.PST
                 catch (BrametraWin32Exception e)
                 {
                     // Only an application error whose low 16 bits are 8 is reported and skipped.
-                    // The code then continues with nid 0.
+                    // The method then returns without moving or sizing the item.
                     if (e.IsApplicationError() && (e.ErrorCode & 0xFFFF) == 8) // not enough memory error
                     {
                         OnSavingItemFailed(e, item, "Cannot save an attachment");
+                        return;
                     }
                     else
                     {
