@@ -247,6 +247,8 @@ namespace Brametra.UI.ConsoleApp
 
 				.Add("dest_path=", "the path to a folder.",
 					 v => dest_path_ = v)
+				.Add("dest_public_folders_path=", "the path to a folder for public folders. This must be set for PST destinations when --download_public_folders is set.",
+					 v => dest_public_folders_path_ = v)
 				.Add("clear_destination", "indicating whether the destination data service should be cleared.",
 					 v => clear_destination_ = v != null)
 				.Add("skip_saving_errors", "indicating whether the saving errors should be ignored.",
