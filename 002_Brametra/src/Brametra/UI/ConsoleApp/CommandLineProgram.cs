@@ -24,12 +24,14 @@ namespace Brametra.UI.ConsoleApp
 		[DllImport("Kernel32")]
 		private static extern bool SetConsoleCtrlHandler(SetConsoleCtrlEventHandler handler, bool add);
 		private delegate bool SetConsoleCtrlEventHandler(CtrlType sig);
+		private static SetConsoleCtrlEventHandler ctrlHandler_ = null;
 
 		internal static int Main(string[] args)
 		{
-			// The delegate passed here is not kept in a field, so the garbage collector may
-			// reclaim it while native code still holds it.
-			SetConsoleCtrlHandler(new SetConsoleCtrlEventHandler(Handler), true);
+			// The delegate passed here is kept in a static field so the garbage collector does
+			// not reclaim it while native code still holds it.
+			ctrlHandler_ = new SetConsoleCtrlEventHandler(Handler);
+			SetConsoleCtrlHandler(ctrlHandler_, true);
 
 			LicenseChecker lc = new LicenseChecker();
 			if (lc.IsLicenseExpired())
