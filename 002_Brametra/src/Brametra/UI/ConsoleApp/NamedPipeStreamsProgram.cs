@@ -26,6 +26,7 @@ namespace Brametra.UI.ConsoleApp {
     private bool mStop = false;
 
     private SynchronizedQueue<Command> commandQueue_ = new SynchronizedQueue<Command>();
+    private SynchronizedQueue<string> returnQueue_ = new SynchronizedQueue<string>();
 
     XmlDocument responseXmlDoc = new XmlDocument();
 
@@ -69,6 +70,12 @@ namespace Brametra.UI.ConsoleApp {
         while (!mStop) {
           requestString = ReadLine();
 
+          // Answers to user-input requests are handed to the command thread that is waiting for them.
+          if (ParseReturn(requestString) != null) {
+            returnQueue_.Put(requestString);
+            continue;
+          }
+
           XmlNode requestNode = ParseRequest(requestString);
           if (requestNode == null)
             SendErrorAndThrow("Bad request");
@@ -96,16 +103,20 @@ namespace Brametra.UI.ConsoleApp {
         Command command = commandQueue_.Get();
         if (command == null)
           Thread.Sleep(1000);
-        else switch (command.Name) {
-          // A command that returns false sets mStop, which ends both loops. The main thread sees
-          // the flag only after its current blocking ReadLine returns.
-          case "Init": if (!ExecuteInitCommand(command.Param)) mStop = true; break;
-          case "Connect": if (!ExecuteConnectCommand(command.Param)) mStop = true; break;
-          case "GetMailboxes": if (!ExecuteGetMailboxesCommand(command.Param)) mStop = true; break;
-          // Download is always the last command: mStop is set whether it succeeded or not.
-          case "Download": ExecuteDownloadCommand(command.Param); mStop = true; break;
-          // An exception thrown here ends the background thread without stopping the main loop.
-          default: SendErrorAndThrow("Bad command: " + command); break;
+        else try {
+          switch (command.Name) {
+            // A command that returns false sets mStop, which ends both loops. The main thread sees
+            // the flag only after its current blocking ReadLine returns.
+            case "Init": if (!ExecuteInitCommand(command.Param)) mStop = true; break;
+            case "Connect": if (!ExecuteConnectCommand(command.Param)) mStop = true; break;
+            case "GetMailboxes": if (!ExecuteGetMailboxesCommand(command.Param)) mStop = true; break;
+            // Download is always the last command: mStop is set whether it succeeded or not.
+            case "Download": ExecuteDownloadCommand(command.Param); mStop = true; break;
+            // An exception thrown here is caught below and sets mStop, which ends both loops.
+            default: SendErrorAndThrow("Bad command: " + command); break;
+          }
+        } catch (Exception) {
+          mStop = true;
         }
       }
     }
@@ -300,11 +311,16 @@ namespace Brametra.UI.ConsoleApp {
       XmlElement request_message = CreateXmlElement("message", message1);
       SendState("RequestUserInput", "Connect", request_id, request_type, request_message);
 
-      // The host's answer is read inline on the command thread, while the main loop is also
-      // reading the same request pipe. If the main thread's ReadLine picks up the answer first, it
-      // lands in ParseRequest instead of here.
-      string returnString = ReadLine();
+      // The host's answer is read by the main loop, which hands it over through returnQueue_.
+      string returnString = ReadReturn();
       return ParseReturn(returnString) == "yes";
+    }
+
+    private string ReadReturn() {
+      string returnString = null;
+      while (!mStop && (returnString = returnQueue_.Get()) == null)
+        Thread.Sleep(1000);
+      return returnString;
     }
 
     private void SendErrorState(string command, string errorDescription, params XmlElement[] additionalParamsNodes) {
@@ -536,10 +552,10 @@ namespace Brametra.UI.ConsoleApp {
     }
 
     public string ProcessOAuth2Url(string url) {
-      // Blocks until the host replies on the request pipe. The same shared-reader contention
-      // applies as in DoesUserAcceptCertificate.
+      // Blocks until the host replies on the request pipe. The reply arrives through the main loop
+      // as in DoesUserAcceptCertificate.
       SendState("RequestAutorizationCode", "Connect", CreateXmlElement("url", url));
-      string returnString = ReadLine();
+      string returnString = ReadReturn();
       return ParseReturn(returnString);
     }
 
