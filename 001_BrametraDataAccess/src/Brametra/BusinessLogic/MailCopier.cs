@@ -79,7 +79,9 @@ namespace Brametra.BusinessLogic
             _supportCompany = supportCompany;
             LoadConfigFromIni();
 
-            Thread.CurrentThread.Name = "Main thread";
+            // A thread's Name can be set only once, so it is set only when the thread has no name yet.
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "Main thread";
             DownloadMainMailbox = true;
             DownloadArchiveMailbox = false;
             DownloadPublicFolders = false;
