@@ -421,9 +421,8 @@ namespace Brametra.DataAccess.EWS
                     continue;
                 }
 
-                // A null value is neither a value type nor ICloneable, so it reaches the throw and
-                // causes a NullReferenceException.
-                if (kv.Value is ValueType)
+                // A null value is copied as it is, like a value type.
+                if (kv.Value == null || kv.Value is ValueType)
                 {
                     brametraPropertyBag[kv.Key] = kv.Value;
                 }

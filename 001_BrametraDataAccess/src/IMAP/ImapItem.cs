@@ -81,7 +81,7 @@ namespace Brametra.DataAccess.IMAP
 					continue;
 				}
 
-				if (kvp.Value is ValueType)
+				if (kvp.Value == null || kvp.Value is ValueType)
 				{
 					brametraPropertyBag[kvp.Key] = kvp.Value;
 				}

@@ -74,7 +74,7 @@ namespace Brametra.DataAccess.PST
 
 				// Value types are copied by assignment; reference values must be ICloneable, or
 				// the copy stops with an exception naming the type.
-				if (pair.Value is ValueType)
+				if (pair.Value == null || pair.Value is ValueType)
 					brametraPropertyBag[pair.Key] = pair.Value; // use the copy constructor
 				else if (pair.Value is ICloneable)
 					brametraPropertyBag[pair.Key] = ((ICloneable) pair.Value).Clone();
