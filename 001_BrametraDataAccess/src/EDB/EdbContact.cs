@@ -1056,9 +1056,9 @@ namespace Brametra.DataAccess.EDB {
                 newPicture.Name = "ContactPicture.jpg";
                 newPicture.ContentType = "image/jpeg";
                 newPicture.Content = value;
-                // This setter never sets IsContactPhoto or HasPicture. If neither this constructor
-                // nor AddAttachment marks the attachment, the getter will not find it and a later
-                // assignment will add another attachment.
+                // Marked as the photo, so the getter finds it and a later assignment reuses it.
+                // HasPicture is left unchanged.
+                newPicture.IsContactPhoto = true;
                 Attachments.AddAttachment(newPicture);
             }
         }

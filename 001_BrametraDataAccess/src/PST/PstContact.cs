@@ -1128,6 +1128,7 @@ namespace Brametra.DataAccess.PST
                 {
                     Name = "ContactPicture.jpg",
                     ContentType = "image/jpeg",
+                    IsContactPhoto = true,
                     Content = value
                 });
             }
