@@ -213,6 +213,12 @@ namespace Brametra.Tests
                 string[] lines = File.ReadAllLines(Path.Combine(outDir, smtp + "-items.csv"));
                 Assert.Equal(2, lines.Length);
                 Assert.Contains(",Quarterly report,", lines[1]);
+
+                // The last 7 days include today.
+                new EwsApi.EmailMessage(TestEnvironment.EwsLogin(url, smtp, "secret")) { Subject = "Received today" }.Save(EwsApi.WellKnownFolderName.Inbox);
+                string recentDir = Path.Combine(dir, "recent");
+                Export(ParseValid(EwsSource(url, smtp, "--filter=Received in the last 7 days", "--dest_type=CSV", "--dest_path=" + recentDir)), dir);
+                Assert.Contains(File.ReadAllLines(Path.Combine(recentDir, smtp + "-items.csv")), line => line.Contains(",Received today,"));
             }
             finally
             {

@@ -132,6 +132,8 @@ namespace Brametra.Tests
             "BusinessAddressStreet=s1|BusinessAddressCity=c1|HomeAddressStreet=s3|HomeAddressCity=c3|HomeAddressState=r3|HomeAddressPostalCode=p3|HomeAddressCountryOrRegion=n3")]
         // A date is read in the basic or the dashed form.
         [InlineData("BDAY:1980-03-07\r\nFN:Eve\r\n", "Birthday=03/07/1980 00:00:00|DisplayName=Eve")]
+        // As vCard 3.0 exporters write: a blank line, a group prefix, and EMAIL typed home, work or pref.
+        [InlineData("FN:Eve\r\n\r\nitem1.EMAIL;TYPE=work:a@x\r\nEMAIL;TYPE=pref:b@x\r\n", "DisplayName=Eve|Email1EmailAddress=a@x|Email2EmailAddress=b@x")]
         // Folded lines are joined; escaped newlines become CRLF.
         [InlineData("FN:Ev\r\n e\r\nNOTE:a\\nb\r\n", "DisplayName=Eve|Body=a\r\nb")]
         public void VCardFieldsFillTheirSlots(string lines, string expected)
@@ -245,6 +247,8 @@ namespace Brametra.Tests
         // Text after the known cases: PRIORITY alone, TRANSP alone, a zone with a negative offset.
         [InlineData("PRIORITY:7\r\nTRANSP:TRANSPARENT\r\n", "Importance=Low|BusyStatus=olFree")]
         [InlineData("PRIORITY:2\r\nTRANSP:OPAQUE\r\nX-MICROSOFT-CDO-IMPORTANCE:1\r\n", "Importance=Normal|BusyStatus=olBusy")]
+        // A blank line, a parameter with several quoted values, a fold that keeps the space after the fold char.
+        [InlineData("\r\nSUMMARY;X-P=\"a\",\"b\":Team\r\n  meeting\r\n", "Subject=Team meeting")]
         public void ICalendarImportanceAndBusyStatus(string lines, string expected)
         {
             string ics = "BEGIN:VCALENDAR\r\nBEGIN:VEVENT\r\nDTSTART:20240101T080000Z\r\n" + lines + "END:VEVENT\r\nEND:VCALENDAR\r\n";

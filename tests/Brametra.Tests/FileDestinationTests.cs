@@ -35,6 +35,7 @@ namespace Brametra.Tests
             report.Attachments.AddFileAttachment("report.txt", Encoding.UTF8.GetBytes("Q1 figures"));
             report.Attachments.AddItemAttachment<EmailMessage>().Item.Subject = "Original mail";
             report.SetExtendedProperty(sent, new DateTime(2020, 5, 1, 10, 0, 0, DateTimeKind.Utc));
+            report.Categories = new StringList(new[] { "R&D" });
             report.Save(WellKnownFolderName.Inbox);
 
             EmailMessage lunch = new EmailMessage(service) { Subject = "Lunch", Body = new MessageBody(BodyType.Text, "pizza?") };
@@ -129,6 +130,7 @@ namespace Brametra.Tests
                 Assert.Contains("<Name>report.txt</Name>", report);
                 Assert.Contains("<Content>" + Convert.ToBase64String(Encoding.UTF8.GetBytes("Q1 figures")) + "</Content>", report);
                 Assert.Contains("<Subject>Original mail</Subject>", report);
+                Assert.Contains("<String>R&amp;D</String>", report);
 
                 Assert.Contains("<Surname>Smith</Surname>", File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "out", "Contacts"), "*.xml").Single()));
                 string meeting = File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "out", "Calendar"), "*.xml").Single());

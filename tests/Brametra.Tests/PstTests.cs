@@ -60,5 +60,16 @@ namespace Brametra.Tests
             Assert.IsType<DllNotFoundException>(ex);
             Assert.Contains("Brametra.DataAccess.PST.Native.dll", ex.Message);
         }
+
+        [Fact]
+        public void PublicFoldersToPstTakeTheirOwnPath()
+        {
+            CommandLineParser parser = new CommandLineParser();
+            bool parsed;
+            CommandLineTests.Run(() => parser.Parse(new[] { "--src_type=EWS", "--src_url=https://localhost/EWS/Exchange.asmx", "--src_user=alice@example.com",
+                "--src_password=secret", "--download_public_folders", "--dest_type=PST", "--dest_path=/tmp/pst", "--dest_public_folders_path=/tmp/pst/Shared.pst" }), out parsed);
+            Assert.True(parsed);
+            Assert.Equal("/tmp/pst/Shared.pst", ((PstConfig)parser.DestConfig).PublicFoldersPath);
+        }
     }
 }
