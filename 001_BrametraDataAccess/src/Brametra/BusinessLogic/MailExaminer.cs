@@ -18,13 +18,10 @@ namespace Brametra.BusinessLogic
 		/// instance, with Message and DetailMessage overwritten.
 		/// </summary>
 		private CopyingProgressInformation pi_ = new CopyingProgressInformation();
-		//mwk-672
 		private string summary_ = "";
 		private string username_ = "";
 
-		//mwk-732
 		public string OutputFilePath { get; set; }
-		//mwk-878
 		public int TotalDisconnectionTimeInMinutes { get; set; }
 
 		public MailExaminer(int taskID, string logsDir = "",
@@ -54,7 +51,6 @@ namespace Brametra.BusinessLogic
 			CopyingProgressDelegate onSendProgress)
 		{
 			OnSendProgress = onSendProgress;
-			//mwk-672
 			ExtractUsername(sourceConfig);
 
 			// Settings are written into the config before CreateSource receives it. Timeout and
@@ -186,7 +182,6 @@ namespace Brametra.BusinessLogic
 
 		}
 
-		//10-30
 		public void Examine(CopyingProgressDelegate onSendProgress, bool checkContent)
 		{
 			pi_.ClearDataDownloaded();
@@ -202,12 +197,10 @@ namespace Brametra.BusinessLogic
 
 				if (ewsConfig != null && !string.IsNullOrEmpty(ewsConfig.TargetMailbox))
 				{
-					//mwk-540
 					SendProgress($"Completed mailbox {ewsConfig.TargetMailbox}", false);
 				}
 				else
 				{
-					//mwk-540
 					SendProgress($"Completed mailbox {username_}", false);
 				}
 			}
@@ -216,7 +209,6 @@ namespace Brametra.BusinessLogic
 				return;
 			}
 
-			//mwk-672
 			summary_ = pi_.GetSummary();
 			logger_.AddTextToLog(summary_);
 
@@ -239,17 +231,12 @@ namespace Brametra.BusinessLogic
 			}
 		}
 
-		/// <summary>
-		/// mwk-10-30
-		/// </summary>
-		/// <param name="checkContent"></param>
 		private void _Examine(bool checkContent)
 		{
 			State = States.Running;
 
 			try
 			{
-				//mwk-655
 				pi_.MakeNewAttempt();
 
 				while (true)
@@ -276,7 +263,6 @@ namespace Brametra.BusinessLogic
 
 						}
 
-						//mwk-748 
 						SafeCloseDataService(source_);
 
 						State = States.Stopped;
@@ -311,7 +297,7 @@ namespace Brametra.BusinessLogic
 				// Passing checkState false lets the empty reset message reach the listener while
 				// stopping.
 				ResetFolderProcessingState(pi_.Root);
-				//mwk-628 - fix progress bars stuck at 100% issue
+				// Fix progress bars stuck at 100% issue
 				SendProgress("", false);
 
 				SafeCloseDataService(source_);
@@ -321,7 +307,6 @@ namespace Brametra.BusinessLogic
 			}
 			catch (System.Exception ex)
 			{
-				//3-2019
 				var strm = ex.Message;
 				// A "Service operation fails" message is not added to the run's notifications;
 				// every other failure message is.
@@ -329,7 +314,7 @@ namespace Brametra.BusinessLogic
 					RunResult.Notifications.Add(new Notification(MailboxResultStatus.Error, strm));
 
 				ResetFolderProcessingState(pi_.Root);
-				//mwk-628 - fix progress bars stuck at 100% issue
+				// Fix progress bars stuck at 100% issue
 				SendProgress("", false);
 
 				SafeCloseDataService(source_);
@@ -372,7 +357,6 @@ namespace Brametra.BusinessLogic
 
 				SendProgress("");
 
-				//mwk-540
 				SendProgress($"Processing folder {subFolder.DisplayName}.");
 				AnalyzeFolder(subFolder.Id, fpi.SubFolders[subFolder.DisplayName]);
 				SendProgress($"Completed folder {subFolder.DisplayName}.");
@@ -381,7 +365,6 @@ namespace Brametra.BusinessLogic
 
 
 			//analyze items in this folder
-			//mwk-540
 			SendProgress("");
 
 			// A folder is InProcess only while AnalyzeItems runs for it.
@@ -389,12 +372,6 @@ namespace Brametra.BusinessLogic
 			AnalyzeItems(sourceFolderId, fpi);
 			fpi.State = FolderProgressState.Processed;
 		}
-
-		/// <summary>
-		/// 10-30
-		/// </summary>
-		/// <param name="sourceFolderId"></param>
-		/// <param name="fpi"></param>
 
 		private void AnalyzeItems(BrametraFolderId sourceFolderId, FolderCopyingProgressInformation fpi)
 		{
@@ -414,14 +391,12 @@ namespace Brametra.BusinessLogic
 
 			SendProgress($"");
 
-			//mwk-652 - minimize the memory use and change the higher limit
+			// Minimize the memory use and change the higher limit
 			List<BrametraItem> itemsToBeCopied = new List<BrametraItem>();
 			BrametraItem lastItem = null;
 
-			//mwk-13
 			HashSet<BrametraItem> failedItems = new HashSet<BrametraItem>();
 
-			//mwk-719
 			long matchedItemsTotalSize = 0;
 
 
@@ -434,10 +409,8 @@ namespace Brametra.BusinessLogic
 				lastItem = sourceFolderItems[i];
 				itemsToBeCopied.Add(lastItem);
 
-				//10-28
 				matchedItemsTotalSize += lastItem.Size;
 
-				//10-28
 				if (i < sourceFolderItems.Count - 1 &&
 					itemsToBeCopied.Count < source_.Config.ItemsPageSize &&
 					matchedItemsTotalSize < source_.Config.ItemsMaxTotalSize)
@@ -457,7 +430,6 @@ namespace Brametra.BusinessLogic
 				logger_.LogDebug($"Count: {itemsToBeCopied.Count}; "
 					+ $"ItemsPageSize: {source_.Config.ItemsPageSize}");
 
-				//mwk-10-29b
 				BrametraPropertySet propertyToRead = new BrametraPropertySet(BrametraBasePropertySet.FirstClassProperties);
 
 				List<BrametraItem> sourceItems = null;
@@ -478,7 +450,6 @@ namespace Brametra.BusinessLogic
 					requestQueue_.Put(new SourceLoadAttachmentsRequest(sourceItems, failedItems));
 					GetSourceResponse();
 
-					//mwk-688
 					fpi.ReadItemCount += sourceItems.Count;
 					pi_.TotalItemsReceived += sourceItems.Count;
 					pi_.DataDownloaded["bytes"] += sourceItems.Sum(x => x.Size);
@@ -503,7 +474,6 @@ namespace Brametra.BusinessLogic
 				// requested count and later numbering stays aligned.
 				itemCopiedOrSkippedCount += sourceItems != null ? sourceItems.Count : itemsToBeCopied.Count;
 
-				//mwk-719
 				matchedItemsTotalSize = 0;
 				// The request holds this list by reference. Clearing it here relies on the request
 				// having been answered already.
@@ -513,10 +483,6 @@ namespace Brametra.BusinessLogic
 			}
 		} //AnalyzeItems
 
-		/// <summary>
-		/// mwk-806
-		/// </summary>
-		/// <param name="fpi"></param>
 		private void ResetFolderProcessingState(FolderCopyingProgressInformation fpi)
 		{
 			// Marks folders that an interrupted pass left InProcess as Processed, across the whole
@@ -544,7 +510,6 @@ namespace Brametra.BusinessLogic
 			BrametraFindFoldersResults sourceFolders = null;
 			int moreAvailableOffset = 0;
 
-			//mwk-667
 			var folderView = new BrametraFolderView(300, moreAvailableOffset, BrametraOffsetBasePoint.Beginning);
 			folderView.PropertySet = new BrametraPropertySet(BrametraBasePropertySet.IdOnly);
 			folderView.PropertySet.Add(BrametraFolderSchema.DisplayName);
@@ -560,7 +525,6 @@ namespace Brametra.BusinessLogic
 
 				fpi.ChildFolderCount = sourceFolders.Folders.Count; //total count
 
-				//mwk-686
 				List<BrametraFolder> sortedFolders = new List<BrametraFolder>();
 				foreach (var sourceFolder in sourceFolders.Folders)
 				{
@@ -572,7 +536,6 @@ namespace Brametra.BusinessLogic
 					sortedFolders.Add(sourceFolder);
 				}
 
-				//mwk-686
 				sortedFolders.Sort((x, y) =>
 					x.DisplayName == null && y.DisplayName == null ? 0 :
 						x.DisplayName == null ? -1 :
@@ -640,7 +603,6 @@ namespace Brametra.BusinessLogic
 				LogInfo(message);
 			}
 
-			//mwk-657
 			if (!string.IsNullOrEmpty(detailMessage))
 			{
 				LogInfo(detailMessage);
@@ -649,7 +611,6 @@ namespace Brametra.BusinessLogic
 			if (OnSendProgress != null)
 			{
 				pi_.Message = message;
-				//mwk-657
 				pi_.DetailMessage = detailMessage;
 				OnSendProgress(pi_);
 			}
@@ -662,10 +623,6 @@ namespace Brametra.BusinessLogic
 			}
 		}
 
-		/// <summary>
-		/// mwk-764
-		/// </summary>
-		/// <returns></returns>
 		public string GetSummary()
 		{
 			return summary_;
