@@ -260,9 +260,7 @@ namespace Brametra.DataAccess.IMAP
                                     itemIdsToLoadAgain.Add(itemId);
                             }
                             // Something is wrong, put back the requests to the back end again
-                            int previousAttemptCount = request.AttemptCount;
-                            request = new ImapFetchingRequest(request.FolderId, itemIdsToLoadAgain);
-                            request.AttemptCount = previousAttemptCount;
+                            request = new ImapFetchingRequest(request.FolderId, itemIdsToLoadAgain) { AttemptCount = request.AttemptCount };
                             // If the missing UIDs are due to a timeout, throwing lets
                             // HandleException retry or split the shrunk request instead of just
                             // queuing it again.
