@@ -78,19 +78,9 @@ namespace Brametra.BusinessLogic
 
             while (!string.IsNullOrEmpty(graphUrl))
             {
-                var request = (HttpWebRequest)WebRequest.Create(graphUrl);
-                // Cleared before each request, so only the next page's @odata.nextLink decides
-                // whether the loop continues.
-                graphUrl = null;
-                request.Method = "GET";
-                request.Headers.Add("Authorization", "Bearer " + _config.graphOAuth2Credentials.AccessToken);
                 try
                 {
-                    dynamic jsonObject = JObject.Parse(new System.IO.StreamReader(
-                        ((HttpWebResponse) request.GetResponse()).GetResponseStream()).ReadToEnd());
-                    // A missing nextLink casts to null, which ends the loop after the last page.
-                    graphUrl = (string) jsonObject["@odata.nextLink"];
-                    foreach (var item in jsonObject.value)
+                    foreach (var item in ReadGraphPage(ref graphUrl).value)
                     {
                         string id = (string) item.id;
                         string displayName = (string) item.displayName;
@@ -142,16 +132,9 @@ namespace Brametra.BusinessLogic
             string graphUrl = "https://graph.microsoft.com/v1.0/groups/" + group.Identity + "/members";
             while (!string.IsNullOrEmpty(graphUrl))
             {
-                var request = (HttpWebRequest)WebRequest.Create(graphUrl);
-                graphUrl = null;
-                request.Method = "GET";
-                request.Headers.Add("Authorization", "Bearer " + _config.graphOAuth2Credentials.AccessToken);
                 try
                 {
-                    // A missing nextLink casts to null, which ends the loop after the last page.
-                    dynamic jsonObject = JObject.Parse(new System.IO.StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream()).ReadToEnd());
-                    graphUrl = (string) jsonObject["@odata.nextLink"];
-                    foreach (var item in jsonObject.value)
+                    foreach (var item in ReadGraphPage(ref graphUrl).value)
                     {
                         string email = (string) item.mail;
                         // Members without a mail address are skipped. The display name falls back to
@@ -177,6 +160,25 @@ namespace Brametra.BusinessLogic
             }
 
             return members;
+        }
+
+        /// <summary>
+        /// Reads one page of a Graph list and sets graphUrl to the page's @odata.nextLink, or to
+        /// null after the last page.
+        /// </summary>
+        private dynamic ReadGraphPage(ref string graphUrl)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(graphUrl);
+            // Cleared before each request, so only the next page's @odata.nextLink decides
+            // whether the loop continues.
+            graphUrl = null;
+            request.Method = "GET";
+            request.Headers.Add("Authorization", "Bearer " + _config.graphOAuth2Credentials.AccessToken);
+            dynamic jsonObject = JObject.Parse(new System.IO.StreamReader(
+                ((HttpWebResponse) request.GetResponse()).GetResponseStream()).ReadToEnd());
+            // A missing nextLink casts to null, which ends the loop after the last page.
+            graphUrl = (string) jsonObject["@odata.nextLink"];
+            return jsonObject;
         }
 
     }
