@@ -11,7 +11,7 @@ namespace Brametra.Tests
     /// <summary>
     /// Fills a stand-in Exchange store (layout: top comment of stubs/Microsoft.Exchange.WebServices/StandInStore.cs)
     /// the way a server would hold a mailbox: the distinguished folders, Inbox/Projects/2024, a mail with a file
-    /// attachment in 2024, a plain mail in Inbox, an appointment in Calendar and a contact in Contacts.
+    /// attachment in 2024, a plain mail in Inbox, a busy appointment in Calendar and a contact in Contacts.
     /// </summary>
     internal static class EwsStoreSeed
     {
@@ -77,7 +77,7 @@ namespace Brametra.Tests
             }, new JArray(
                 Ext(PsetidAppointment, 0x820D, "SystemTime", "2024-03-05T09:00:00.0000000Z"),
                 Ext(PsetidAppointment, 0x820E, "SystemTime", "2024-03-05T09:15:00.0000000Z"),
-                Ext(PsetidAppointment, 0x8208, "String", "Room 1")), new JArray());
+                Ext(PsetidAppointment, 0x8208, "String", "Room 1"), Ext(PsetidAppointment, 0x8205, "Integer", "2")), new JArray());
             Item(dir, ids["Contacts"], "Contact", "IPM.Contact", new JObject
             {
                 ["item:Subject"] = "Erin Example",

@@ -28,7 +28,7 @@ namespace Brametra.Tests
             BrametraItemSchema.DateTimeReceived, BrametraEmailMessageSchema.From, BrametraEmailMessageSchema.ToRecipients,
             BrametraContactSchema.DisplayName, BrametraContactSchema.GivenName, BrametraContactSchema.Surname,
             BrametraContactSchema.CompanyName, BrametraContactSchema.JobTitle, BrametraContactSchema.Email1EmailAddress,
-            BrametraAppointmentSchema.Start, BrametraAppointmentSchema.End, BrametraAppointmentSchema.Location,
+            BrametraAppointmentSchema.Start, BrametraAppointmentSchema.End, BrametraAppointmentSchema.Location, BrametraAppointmentSchema.BusyStatus,
         };
 
         private static EwsConfig Config(string url, string user, string password)
@@ -211,7 +211,7 @@ namespace Brametra.Tests
             Dictionary<string, string[]> expected = new Dictionary<string, string[]>
             {
                 ["/Calendar | Standup"] = new[] { "ItemClass=IPM.Appointment", "Subject=Standup", "DateTimeReceived=2024-03-01T10:00:00.0000000Z",
-                    "Start=2024-03-05T09:00:00.0000000Z", "End=2024-03-05T09:15:00.0000000Z", "Location=Room 1" },
+                    "Start=2024-03-05T09:00:00.0000000Z", "End=2024-03-05T09:15:00.0000000Z", "Location=Room 1", "BusyStatus=olBusy" },
                 ["/Contacts | Erin Example"] = new[] { "ItemClass=IPM.Contact", "Subject=Erin Example", "DateTimeReceived=2024-03-01T10:00:00.0000000Z",
                     "DisplayName=Erin Example", "GivenName=Erin", "Surname=Example", "CompanyName=ACME", "JobTitle=Engineer", "Email1EmailAddress=erin@example.com" },
                 ["/Inbox | Hello"] = new[] { "ItemClass=IPM.Note", "Subject=Hello", "Body=plain hi", "DateTimeReceived=2024-03-01T10:00:00.0000000Z",

@@ -132,7 +132,7 @@ namespace Brametra.DataAccess.EWS
                                                 break;
                                             case "BusyStatus":
                                                 {
-                                                    BrametraBusyStatus? busyStatus = Translater.TranslateBusyStatus((String)extProp.Value);
+                                                    BrametraBusyStatus? busyStatus = Translater.TranslateBusyStatus(((LegacyFreeBusyStatus)extProp.Value).ToString());
                                                     // Values the translator cannot map are left out
                                                     // rather than stored as null.
                                                     if (busyStatus == null)
@@ -145,7 +145,7 @@ namespace Brametra.DataAccess.EWS
                                                 break;
                                             case "IntendedBusyStatus":
                                                 {
-                                                    BrametraBusyStatus? busyStatus = Translater.TranslateBusyStatus((String)extProp.Value);
+                                                    BrametraBusyStatus? busyStatus = Translater.TranslateBusyStatus(((LegacyFreeBusyStatus)extProp.Value).ToString());
                                                     if (busyStatus == null)
                                                     {
                                                         break;
