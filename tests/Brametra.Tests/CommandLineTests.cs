@@ -158,9 +158,11 @@ namespace Brametra.Tests
             string url = TestEnvironment.NewEwsStore("cli-xml.test", smtp + ":secret");
             FileDestinationTests.SeedMailbox(url, smtp, "secret");
             string dir = TestEnvironment.NewTempDir("cli-xml");
+            // A path relative to the working folder; the second copy into it finds the items already there.
+            string outDir = "cli-xml-out-" + Path.GetFileName(dir);
             try
             {
-                string outDir = Path.Combine(dir, "out");
+                Export(ParseValid(EwsSource(url, smtp, "--src_mailboxes=" + smtp, "--dest_type=XML", "--dest_path=" + outDir)), dir);
                 Export(ParseValid(EwsSource(url, smtp, "--src_mailboxes=" + smtp, "--dest_type=XML", "--dest_path=" + outDir)), dir);
 
                 string[] mails = Directory.GetFiles(Path.Combine(outDir, "Inbox"), "*.xml").Select(File.ReadAllText).ToArray();
@@ -170,6 +172,47 @@ namespace Brametra.Tests
                 Assert.Contains("<Subject>Original mail</Subject>", report);
                 Assert.Single(Directory.GetFiles(Path.Combine(outDir, "Contacts"), "*.xml"));
                 Assert.Single(Directory.GetFiles(Path.Combine(outDir, "Calendar"), "*.xml"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+                Directory.Delete(outDir, true);
+            }
+        }
+
+        /// <summary>
+        /// What CommandLineProgram.Compare does for --compare: a MailComparer over the parsed configs, then its summary.
+        /// </summary>
+        private static string Compare(CommandLineParser parser)
+        {
+            MailComparer comparer = new MailComparer();
+            comparer.Compare(parser.SourceConfig, parser.DestConfig, pi => { });
+            return comparer.GetSummary();
+        }
+
+        [Fact]
+        public void CompareOfAMailboxWithItsXmlExportFindsTheSameItemsThenAMissingOne()
+        {
+            string smtp = "alice@cli-compare.test";
+            string url = TestEnvironment.NewEwsStore("cli-compare.test", smtp + ":secret");
+            EwsStoreSeed.SeedMailbox(url, smtp);
+            string dir = TestEnvironment.NewTempDir("cli-compare");
+            try
+            {
+                string outDir = Path.Combine(dir, "out");
+                string[] args = EwsSource(url, smtp, "--src_mailboxes=" + smtp, "--dest_type=XML", "--dest_path=" + outDir);
+                Export(ParseValid(args), dir);
+                CommandLineParser parser = ParseValid(args.Concat(new[] { "--compare" }).ToArray());
+                Assert.True(parser.Compare);
+
+                string summary = Compare(parser);
+                Assert.Contains("Source folder: Inbox\nDestination folder: Inbox\nSource items count: 1\nDestination items count: 1\nEqual items count: 1\n", summary);
+                Assert.Contains("Source folder: Calendar\nDestination folder: Calendar\nSource items count: 1\nDestination items count: 1\nEqual items count: 1\n", summary);
+                Assert.DoesNotMatch("(Missed in (Destination|Source)|Different) items count: [1-9]", summary);
+                Assert.DoesNotContain("Source folder: \n", summary);
+
+                File.Delete(Directory.GetFiles(Path.Combine(outDir, "Inbox")).First());
+                Assert.Contains("Destination folder: Inbox\nSource items count: 1\nDestination items count: 0\nEqual items count: 0\nMissed in Destination items count: 1\n", Compare(parser));
             }
             finally
             {

@@ -12,8 +12,8 @@ namespace Brametra.DataAccess.LocalFS
 {
     /// <summary>
     /// Base for local-disk targets: the configured directory is presented as one mailbox whose
-    /// subdirectories are folders and whose files are items; subclasses supply only the file
-    /// extension per item class.
+    /// subdirectories are folders and whose files are items; subclasses supply the file extension
+    /// per item class, and XmlDataService reads its files back.
     /// </summary>
     abstract class LocalFSDataService : BrametraDataService
     {
@@ -147,7 +147,7 @@ namespace Brametra.DataAccess.LocalFS
 
                 if (wellknownPath != null && Directory.Exists(wellknownPath))
                 {
-                    LocalFSFolderId folderIdWKN = new LocalFSFolderId(this, wellknownPath);
+                    LocalFSFolderId folderIdWKN = new LocalFSFolderId(this, wellknownName);
                     LocalFSFolder folderWKN = new LocalFSFolder(this, folderIdWKN);
                     SetPropertiesFor(folderWKN, view);
                     results.Folders.Add(folderWKN);
@@ -257,7 +257,7 @@ namespace Brametra.DataAccess.LocalFS
         /// The folder id path is relative to the configured root; if it is already absolute,
         /// Path.Combine returns it unchanged.
         /// </summary>
-        private string GetFullPathFor(BrametraFolderId folderId)
+        protected string GetFullPathFor(BrametraFolderId folderId)
         {
             return Path.Combine(_pathConfig.Path, ((LocalFSFolderId)folderId).Path);
         }
@@ -322,8 +322,8 @@ namespace Brametra.DataAccess.LocalFS
             BrametraFileInfo[] files = dirInfo.GetFiles();
             foreach (BrametraFileInfo file in files)
             {
-                // Files already in the folder are not read back as items; SaveItem gives a new
-                // file a _DUP name when its name is taken.
+                // Files already in the folder are not read back as items here (XmlDataService
+                // reads its own); SaveItem gives a new file a _DUP name when its name is taken.
             }
             return itemsResults;
         }
@@ -390,10 +390,9 @@ namespace Brametra.DataAccess.LocalFS
             try
             {
                 String validDisplayName = FileUtils.ReplaceInvalidFileNameChars(displayName);
-                // The folder id here holds the full path, unlike ids built by FindFolders, which
-                // hold root-relative paths.
-                LocalFSFolderId folderId = new LocalFSFolderId(this, Path.Combine(GetFullPathFor(parentFolderId), validDisplayName));
-                BrametraDirectory.CreateDirectory(folderId.Path);
+                // The folder id holds a root-relative path, like the ids built by FindFolders.
+                LocalFSFolderId folderId = new LocalFSFolderId(this, Path.Combine(((LocalFSFolderId)parentFolderId).Path, validDisplayName));
+                BrametraDirectory.CreateDirectory(GetFullPathFor(folderId));
                 return new LocalFSFolder(this, folderId);
             }
             catch

@@ -2,6 +2,7 @@ using Brametra.DataAccess.Common;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Threading;
 using System.Xml;
 
 namespace Brametra.BusinessLogic
@@ -32,8 +33,18 @@ namespace Brametra.BusinessLogic
 			ComparisonProgressDelegate onSendProgress)
 		{
 			OnSendProgress = onSendProgress;
+			ApplyWorkerSettings(sourceConfig);
+			ApplyWorkerSettings(destConfig);
 			CreateSource(sourceConfig);
+			// The source thread answers the source requests that MailTool puts on requestQueue_.
+			sourceThread_ = new SourceThread(logger_, source_, requestQueue_, responseQueue_);
+			Thread readThread = new Thread(sourceThread_.Run);
+			readThread.Name = "Source thread";
+			readThread.IsBackground = true;
+			readThread.Start();
 			CreateDest(destConfig);
+			source_.OnSendProgressMessage = message => SendProgress(message);
+			dest_.OnSendProgressMessage = message => SendProgress(message);
 			State = States.Running;
 			Compare();
 			logger_.AddTextToLog(GetSummary());
@@ -253,6 +264,13 @@ namespace Brametra.BusinessLogic
 				var collection = item.GetProperty(pd) as BrametraEmailAddressCollection;
 				return collection == null || collection.Count == 0;
 			}
+			else if (pd == BrametraItemSchema.Body)
+			{
+				// An empty body is what a destination that always holds one writes for an item
+				// without a body.
+				var body = item.GetProperty(pd) as BrametraMessageBody;
+				return body == null || body.Equals(new BrametraMessageBody());
+			}
 			else if (pd == BrametraItemSchema.Categories)
 			{
 				var collection = item.GetProperty(pd) as BrametraStringList;
@@ -327,12 +345,11 @@ namespace Brametra.BusinessLogic
 		{
 			foreach (BrametraFolder destFolder in destFolders)
 			{
-				// Well-known folders match by their well-known name only; other folders match by
-				// exact display name.
-				if (sourceFolder.WellKnownFolderName != null)
+				// Well-known folders match by their well-known name; other folders, and a
+				// destination folder without one (as the copier falls back), match by exact
+				// display name.
+				if (sourceFolder.WellKnownFolderName != null && destFolder.WellKnownFolderName != null)
 				{
-					if (destFolder.WellKnownFolderName == null)
-						continue;
 					if (sourceFolder.WellKnownFolderName.Value != destFolder.WellKnownFolderName.Value)
 						continue;
 					return destFolder;

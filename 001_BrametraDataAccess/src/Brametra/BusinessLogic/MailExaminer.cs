@@ -53,36 +53,7 @@ namespace Brametra.BusinessLogic
 			OnSendProgress = onSendProgress;
 			ExtractUsername(sourceConfig);
 
-			// Settings are written into the config before CreateSource receives it. Timeout and
-			// attachment limit come from the EWS section, worker count and page size from
-			// EWSNormalMode.
-			if (sourceConfig is EwsConfig)
-			{
-				EwsConfig ewsConfig = (EwsConfig)sourceConfig;
-
-				ewsConfig.Timeout = AppSettings.GetAppProperty<int>(
-					AppPropertySection.EWS, AppPropertyId.Timeout);
-				ewsConfig.WorkerThreadNumber = AppSettings.GetAppProperty<int>(
-					AppPropertySection.EWSNormalMode, AppPropertyId.WorkerThreadNumber);
-				ewsConfig.ItemsPerRequest = AppSettings.GetAppProperty<int>(
-					AppPropertySection.EWSNormalMode, AppPropertyId.ItemsPerRequest);
-
-				ewsConfig.MaxAttachmentsPerRequest = AppSettings.GetAppProperty<int>(
-					AppPropertySection.EWS, AppPropertyId.MaxAttachmentsPerRequest);
-			}
-
-			if (sourceConfig is ImapConfig)
-			{
-				ImapConfig imapConfig = (ImapConfig)sourceConfig;
-
-				imapConfig.Timeout = AppSettings.GetAppProperty<int>(
-					AppPropertySection.IMAP, AppPropertyId.Timeout);
-				imapConfig.WorkerThreadNumber = AppSettings.GetAppProperty<int>(
-					AppPropertySection.IMAP, AppPropertyId.WorkerThreadNumber);
-				imapConfig.ItemsPerRequest = AppSettings.GetAppProperty<int>(
-					AppPropertySection.IMAP, AppPropertyId.ItemsPerRequest);
-			}
-
+			ApplyWorkerSettings(sourceConfig);
 
 			CreateSource(sourceConfig);
 

@@ -166,6 +166,41 @@ namespace Brametra.BusinessLogic
             source_.Logger = logger_;
         }
 
+        /// <summary>
+        /// Settings are written into the config before its data service is created. Timeout and
+        /// attachment limit come from the EWS section, worker count and page size from
+        /// EWSNormalMode.
+        /// </summary>
+        protected static void ApplyWorkerSettings(BrametraConfig config)
+        {
+            if (config is EwsConfig)
+            {
+                EwsConfig ewsConfig = (EwsConfig)config;
+
+                ewsConfig.Timeout = AppSettings.GetAppProperty<int>(
+                    AppPropertySection.EWS, AppPropertyId.Timeout);
+                ewsConfig.WorkerThreadNumber = AppSettings.GetAppProperty<int>(
+                    AppPropertySection.EWSNormalMode, AppPropertyId.WorkerThreadNumber);
+                ewsConfig.ItemsPerRequest = AppSettings.GetAppProperty<int>(
+                    AppPropertySection.EWSNormalMode, AppPropertyId.ItemsPerRequest);
+
+                ewsConfig.MaxAttachmentsPerRequest = AppSettings.GetAppProperty<int>(
+                    AppPropertySection.EWS, AppPropertyId.MaxAttachmentsPerRequest);
+            }
+
+            if (config is ImapConfig)
+            {
+                ImapConfig imapConfig = (ImapConfig)config;
+
+                imapConfig.Timeout = AppSettings.GetAppProperty<int>(
+                    AppPropertySection.IMAP, AppPropertyId.Timeout);
+                imapConfig.WorkerThreadNumber = AppSettings.GetAppProperty<int>(
+                    AppPropertySection.IMAP, AppPropertyId.WorkerThreadNumber);
+                imapConfig.ItemsPerRequest = AppSettings.GetAppProperty<int>(
+                    AppPropertySection.IMAP, AppPropertyId.ItemsPerRequest);
+            }
+        }
+
         protected void CreateLogger(string sourceType)
         {
             logger_ = new BrametraLogger(taskID_, sourceType, logsDir_, level_, isRunTime_);

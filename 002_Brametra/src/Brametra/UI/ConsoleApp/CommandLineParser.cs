@@ -220,6 +220,8 @@ namespace Brametra.UI.ConsoleApp
 					 v => enable_debug_log_ = v != null)
 				.Add("verbose_output", "indicating whether the entire folder tree should be drawn.",
 					 v => verbose_output_ = v != null)
+				.Add("compare", "compare the source with the destination instead of copying.",
+					 v => compare_ = v != null)
 
 				.Add("filter=", "the filter. Please see REMARKS below.",
 					 v => filters_.Add(v))
@@ -456,9 +458,6 @@ namespace Brametra.UI.ConsoleApp
 						// folder. dest_path_ is already known to be non-empty here because
 						// CheckDestParameters accepted it.
 						string path = dest_path_.EndsWith(".pst") ? dest_path_ : null;
-						// compare_ is never set by any option, so !compare_ is always true here;
-						// the same holds for the block that copies ClearDestination and
-						// SkipOverSavingErrors further down.
 						DestConfig = new PstConfig(path, !compare_)
 							{
 								PublicFoldersPath = dest_public_folders_path_,
