@@ -2,7 +2,6 @@ using Brametra.DataAccess.Common;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Threading;
 using System.Xml;
 
 namespace Brametra.BusinessLogic
@@ -36,12 +35,7 @@ namespace Brametra.BusinessLogic
 			ApplyWorkerSettings(sourceConfig);
 			ApplyWorkerSettings(destConfig);
 			CreateSource(sourceConfig);
-			// The source thread answers the source requests that MailTool puts on requestQueue_.
-			sourceThread_ = new SourceThread(logger_, source_, requestQueue_, responseQueue_);
-			Thread readThread = new Thread(sourceThread_.Run);
-			readThread.Name = "Source thread";
-			readThread.IsBackground = true;
-			readThread.Start();
+			StartSourceThread();
 			CreateDest(destConfig);
 			source_.OnSendProgressMessage = message => SendProgress(message);
 			dest_.OnSendProgressMessage = message => SendProgress(message);

@@ -373,11 +373,7 @@ namespace Brametra.BusinessLogic
                 // All source calls go through requestQueue_ and are carried out on this background
                 // thread. GetSourceResponse waits for its reply, so requests are effectively
                 // synchronous.
-                sourceThread_ = new SourceThread(logger_, source_, requestQueue_, responseQueue_);
-                Thread sourceThread = new Thread(sourceThread_.Run);
-                sourceThread.Name = String.Format("Source thread");
-                sourceThread.IsBackground = true;
-                sourceThread.Start();
+                StartSourceThread();
 
                 source_.OnAddNotification = OnAddNotification;
                 source_.OnReadingItemPropertiesFailed = OnReadingItemPropertiesFailed;

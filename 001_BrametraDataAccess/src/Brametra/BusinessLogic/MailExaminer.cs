@@ -57,13 +57,7 @@ namespace Brametra.BusinessLogic
 
 			CreateSource(sourceConfig);
 
-			// Background thread, so it does not keep the process alive. It serves requestQueue_
-			// and answers on responseQueue_.
-			sourceThread_ = new SourceThread(logger_, source_, requestQueue_, responseQueue_);
-			Thread readThread = new Thread(sourceThread_.Run);
-			readThread.Name = string.Format($"Source thread");
-			readThread.IsBackground = true;
-			readThread.Start();
+			StartSourceThread();
 
 			//setup delegates
 			source_.OnReadingItemPropertiesFailed = OnReadingItemPropertiesFailed;

@@ -201,6 +201,19 @@ namespace Brametra.BusinessLogic
             }
         }
 
+        /// <summary>
+        /// Background thread, so it does not keep the process alive. It serves requestQueue_ and
+        /// answers on responseQueue_; source_ must exist first, because the thread is given it.
+        /// </summary>
+        protected void StartSourceThread()
+        {
+            sourceThread_ = new SourceThread(logger_, source_, requestQueue_, responseQueue_);
+            Thread sourceThread = new Thread(sourceThread_.Run);
+            sourceThread.Name = "Source thread";
+            sourceThread.IsBackground = true;
+            sourceThread.Start();
+        }
+
         protected void CreateLogger(string sourceType)
         {
             logger_ = new BrametraLogger(taskID_, sourceType, logsDir_, level_, isRunTime_);
