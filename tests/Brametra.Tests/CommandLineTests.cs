@@ -163,7 +163,13 @@ namespace Brametra.Tests
             try
             {
                 Export(ParseValid(EwsSource(url, smtp, "--src_mailboxes=" + smtp, "--dest_type=XML", "--dest_path=" + outDir)), dir);
-                Export(ParseValid(EwsSource(url, smtp, "--src_mailboxes=" + smtp, "--dest_type=XML", "--dest_path=" + outDir)), dir);
+                // The second as the program runs it, its output going to the test host's pipe.
+                int status = 1;
+                bool ran;
+                string printed = Run(() => { TestEnvironment.OnNewThread(() => status = CommandLineProgram._Main(
+                    EwsSource(url, smtp, "--src_mailboxes=" + smtp, "--dest_type=XML", "--dest_path=" + outDir, "--log_dir=" + dir))); return true; }, out ran);
+                Assert.Equal(0, status);
+                Assert.Contains(smtp + " items have been downloaded.", printed);
 
                 string[] mails = Directory.GetFiles(Path.Combine(outDir, "Inbox"), "*.xml").Select(File.ReadAllText).ToArray();
                 Assert.Equal(2, mails.Length);
@@ -262,6 +268,15 @@ namespace Brametra.Tests
                 string recentDir = Path.Combine(dir, "recent");
                 Export(ParseValid(EwsSource(url, smtp, "--filter=Received in the last 7 days", "--dest_type=CSV", "--dest_path=" + recentDir)), dir);
                 Assert.Contains(File.ReadAllLines(Path.Combine(recentDir, smtp + "-items.csv")), line => line.Contains(",Received today,"));
+
+                EwsApi.EmailMessage secret = new EwsApi.EmailMessage(TestEnvironment.EwsLogin(url, smtp, "secret")) { Subject = "Blind copy" };
+                secret.BccRecipients.Add(new EwsApi.EmailAddress("Carol", "carol@cli-filter.test"));
+                secret.Save(EwsApi.WellKnownFolderName.Inbox);
+                string bccDir = Path.Combine(dir, "bcc");
+                Export(ParseValid(EwsSource(url, smtp, "--filter=Bcc contains 'carol'", "--dest_type=CSV", "--dest_path=" + bccDir)), dir);
+                string bcc = File.ReadAllText(Path.Combine(bccDir, smtp + "-items.csv"));
+                Assert.Contains(",Blind copy,", bcc);
+                Assert.DoesNotContain(",Received today,", bcc);
             }
             finally
             {

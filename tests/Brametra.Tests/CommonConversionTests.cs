@@ -136,6 +136,8 @@ namespace Brametra.Tests
         [InlineData("FN:Eve\r\n\r\nitem1.EMAIL;TYPE=work:a@x\r\nEMAIL;TYPE=pref:b@x\r\n", "DisplayName=Eve|Email1EmailAddress=a@x|Email2EmailAddress=b@x")]
         // Folded lines are joined; escaped newlines become CRLF.
         [InlineData("FN:Ev\r\n e\r\nNOTE:a\\nb\r\n", "DisplayName=Eve|Body=a\r\nb")]
+        // A picture that is not Base64 is left out, the rest is read.
+        [InlineData("PHOTO;ENCODING=b;TYPE=JPEG:not*base64\r\nFN:Eve\r\n", "DisplayName=Eve")]
         public void VCardFieldsFillTheirSlots(string lines, string expected)
         {
             BrametraItem read = new vCardToContact().Convert(maildir_, "BEGIN:VCARD\r\nVERSION:3.0\r\n" + lines + "END:VCARD\r\n");
@@ -158,20 +160,23 @@ namespace Brametra.Tests
         }
 
         /// <summary>
-        /// A TZ definition blob (MS-OXOCAL PidLidAppointmentTimeZoneDefinition) with one rule.
+        /// A TZ definition blob (MS-OXOCAL PidLidAppointmentTimeZoneDefinition) with one rule per bias.
         /// </summary>
-        static BrametraTimeZoneDefinition TimeZone(string keyName, int bias)
+        static BrametraTimeZoneDefinition TimeZone(string keyName, params int[] biases)
         {
             var blob = new List<byte> { 2, 1 };
             blob.AddRange(BitConverter.GetBytes((ushort)(6 + 2 * keyName.Length)));
             blob.AddRange(BitConverter.GetBytes((ushort)2));
             blob.AddRange(BitConverter.GetBytes((ushort)keyName.Length));
             blob.AddRange(Encoding.Unicode.GetBytes(keyName));
-            blob.AddRange(BitConverter.GetBytes((ushort)1));
-            byte[] rule = new byte[66];
-            BitConverter.GetBytes(bias).CopyTo(rule, 22);
-            BitConverter.GetBytes(-60).CopyTo(rule, 30);
-            blob.AddRange(rule);
+            blob.AddRange(BitConverter.GetBytes((ushort)biases.Length));
+            foreach (int bias in biases)
+            {
+                byte[] rule = new byte[66];
+                BitConverter.GetBytes(bias).CopyTo(rule, 22);
+                BitConverter.GetBytes(-60).CopyTo(rule, 30);
+                blob.AddRange(rule);
+            }
             return new BrametraTimeZoneDefinition(blob.ToArray());
         }
 
@@ -192,7 +197,8 @@ namespace Brametra.Tests
         public void AppointmentRoundTripsThroughICalendar()
         {
             BrametraItem appointment = Appointment("Planning; review");
-            BrametraTimeZoneDefinition tokyo = TimeZone("Tokyo Standard Time", -540);
+            // An older rule first: the last one is in force.
+            BrametraTimeZoneDefinition tokyo = TimeZone("Tokyo Standard Time", -480, -540);
             appointment.SetProperty(BrametraAppointmentSchema.StartTimeZone, tokyo);
             appointment.SetProperty(BrametraAppointmentSchema.EndTimeZone, tokyo);
             appointment.SetProperty(BrametraAppointmentSchema.Start, new DateTime(2024, 5, 10, 1, 30, 0, DateTimeKind.Utc));
@@ -241,6 +247,11 @@ namespace Brametra.Tests
             Assert.Equal(false, Get(read, BrametraItemSchema.IsReminderSet));
             Assert.Equal(BrametraImportance.Low, Get(read, BrametraItemSchema.Importance));
             Assert.Equal(BrametraBusyStatus.olFree, Get(read, BrametraAppointmentSchema.BusyStatus));
+
+            // A reminder without its minutes has no alarm to write.
+            appointment.SetProperty(BrametraItemSchema.IsReminderSet, true);
+            appointment.PropertyBag.Properties.Remove(BrametraItemSchema.ReminderMinutesBeforeStart);
+            Assert.DoesNotContain("VALARM", new AppointmentObjectToiCalendar((IBrametraAppointment)appointment).Convert());
         }
 
         [Theory]
@@ -249,6 +260,8 @@ namespace Brametra.Tests
         [InlineData("PRIORITY:2\r\nTRANSP:OPAQUE\r\nX-MICROSOFT-CDO-IMPORTANCE:1\r\n", "Importance=Normal|BusyStatus=olBusy")]
         // A blank line, a parameter with several quoted values, a fold that keeps the space after the fold char.
         [InlineData("\r\nSUMMARY;X-P=\"a\",\"b\":Team\r\n  meeting\r\n", "Subject=Team meeting")]
+        // Bare LF line ends, as the component reader takes them.
+        [InlineData("SUMMARY:Team\nPRIORITY:7\n", "Subject=Team|Importance=Low")]
         public void ICalendarImportanceAndBusyStatus(string lines, string expected)
         {
             string ics = "BEGIN:VCALENDAR\r\nBEGIN:VEVENT\r\nDTSTART:20240101T080000Z\r\n" + lines + "END:VEVENT\r\nEND:VCALENDAR\r\n";

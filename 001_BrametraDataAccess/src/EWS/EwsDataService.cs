@@ -1286,6 +1286,17 @@ namespace Brametra.DataAccess.EWS
                     }
                 }
 
+                if (simpleSearchFilter.Bcc.Contains.Count > 0 || simpleSearchFilter.Bcc.DoesNotContain.Count > 0)
+                {
+                    if (item is EmailMessage)
+                    {
+                        if (!IsFilterPassed(simpleSearchFilter.Bcc, String.Join("; ", ((EmailMessage)item).BccRecipients.Select(a => a.Name + " <" + a.Address + ">"))))
+                        {
+                            continue;
+                        }
+                    }
+                }
+
                 brametraItem = Translater.TranslateItem(this, item);
                 brametraItems.Items.Add(brametraItem);
             }

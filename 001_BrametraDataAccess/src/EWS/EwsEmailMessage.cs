@@ -191,8 +191,8 @@ namespace Brametra.DataAccess.EWS
         }
 
         /// <summary>
-        /// Built from the PR_SENT_REPRESENTING_* properties in the constructor below, not from any
-        /// received-representing tag.
+        /// Built in the constructor below from the PR_SENT_REPRESENTING_* members, which carry the
+        /// received-representing tags.
         /// </summary>
         public BrametraEmailAddress ReceivedRepresenting
         {

@@ -2339,7 +2339,9 @@ namespace Brametra.BusinessLogic
                 }
                 catch (Exception ex)
                 {
-                    boundItems.RemoveAll(x => failedItems.Contains(x));
+                    // Bound items whose attachments did not all load are not saved either; they stay
+                    // absent from the destination and are retried on a later run.
+                    boundItems.Clear();
                     fpi.ReadItemCount += boundItems.Count;
                     pi_.TotalItemsReceived += boundItems.Count;
 

@@ -524,9 +524,14 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms
                 // the same photo again.
                 if (isBase64 && isJpg)
                 {
-                    // Invalid Base64 makes FromBase64String throw; unlike the date parsers,
-                    // nothing here catches it.
-                    byte[] bytes = System.Convert.FromBase64String(prop.Value);
+                    // Invalid Base64 leaves the contact without its picture, as the date parsers
+                    // leave a bad date out.
+                    byte[] bytes = null;
+                    try
+                    {
+                        bytes = System.Convert.FromBase64String(prop.Value);
+                    }
+                    catch (FormatException) { }
                     if (bytes != null)
                     {
                         BrametraFileAttachment fi = new BrametraFileAttachment(item_);

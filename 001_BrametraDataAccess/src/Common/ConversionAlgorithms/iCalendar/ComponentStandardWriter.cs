@@ -6,8 +6,8 @@ using System.Text;
 namespace Brametra.DataAccess.Common.ConversionAlgorithms.iCalendar
 {
     /// <summary>
-    /// Emits the STANDARD sub-component of a VTIMEZONE. Offsets are written only when the
-    /// definition has exactly one rule.
+    /// Emits the STANDARD sub-component of a VTIMEZONE. Offsets are those of the last rule, the
+    /// one in force from its year on; a definition without rules gets none.
     /// </summary>
     internal class ComponentStandardWriter : ComponentWriter
     {
@@ -24,12 +24,13 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms.iCalendar
 
             BeginComponent(STANDARD);
             AddProperty_DTSTART(); // Fixed value.
-            if (tzRules.Count == 1) // Only one rule.
+            if (tzRules.Count > 0)
             {
                 // Bias values are in minutes with the sign opposite to UTC offset. FormatOffset
                 // flips it back.
-                AddProperty_TZOFFSETFROM(tzRules[0].lBias + tzRules[0].lDaylightBias);
-                AddProperty_TZOFFSETTO(tzRules[0].lBias + tzRules[0].lStandardBias);
+                TZRule tzRule = tzRules[tzRules.Count - 1];
+                AddProperty_TZOFFSETFROM(tzRule.lBias + tzRule.lDaylightBias);
+                AddProperty_TZOFFSETTO(tzRule.lBias + tzRule.lStandardBias);
             }
             EndComponent(STANDARD);
             return ToString();

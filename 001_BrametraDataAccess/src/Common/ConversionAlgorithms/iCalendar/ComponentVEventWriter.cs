@@ -224,9 +224,9 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms.iCalendar
         // 予定の「リマインダーを表示する」がfalseの場合はVALARMを出力しない. ONならTRIGGERの値は「開始時刻の何分前」という形で決定する.
         private void AddComponent_VALARM()
         {
-            // A null IsReminderSet is not false, so the alarm is still written.
-            // ReminderMinutesBeforeStart must then have a value. Example: 15 gives "-PT15M".
-            if (appointment_.IsReminderSet == false)
+            // A null IsReminderSet is not false, so the alarm is still written when the minutes
+            // are known; without them there is no TRIGGER to write. Example: 15 gives "-PT15M".
+            if (appointment_.IsReminderSet == false || !appointment_.ReminderMinutesBeforeStart.HasValue)
             {
                 return;
             }

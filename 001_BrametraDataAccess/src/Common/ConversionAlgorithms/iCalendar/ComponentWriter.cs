@@ -100,12 +100,13 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms.iCalendar
             valueBuilder.Append(timeZoneDefinition.KeyName);
             valueBuilder.Append(':');
             List<TZRule> tzRules = timeZoneDefinition.TZRules;
-            if (tzRules.Count == 1)
+            if (tzRules.Count > 0)
             {
-                // With exactly one rule, the time is shifted by -(bias + standard bias) minutes.
-                // Example: bias -540 adds 540 minutes. With several rules the time is written
-                // unchanged.
-                dateTime = dateTime.AddMinutes((-1 * (tzRules[0].lBias + tzRules[0].lStandardBias)));
+                // The time is shifted by -(bias + standard bias) minutes of the last rule, the one
+                // in force from its year on (rules are stored in ascending year order), as the
+                // STANDARD part writes it. Example: bias -540 adds 540 minutes.
+                TZRule tzRule = tzRules[tzRules.Count - 1];
+                dateTime = dateTime.AddMinutes((-1 * (tzRule.lBias + tzRule.lStandardBias)));
             }
             valueBuilder.Append(dateTime.ToString("yyyyMMddTHHmmss"));
 

@@ -63,6 +63,12 @@ namespace Brametra.DataAccess.Common.ConversionAlgorithms.iCalendarReader
                             {
                                 state = UnfoldingState.cCR;
                             }
+                            else if (text[index] == '\n')
+                            {
+                                // a bare LF ends the line as CRLF does, as the component reader
+                                // accepts it
+                                state = UnfoldingState.cLF;
+                            }
                             else
                             {
                                 line.Append(text[index]);

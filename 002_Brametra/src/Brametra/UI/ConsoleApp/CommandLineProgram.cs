@@ -98,17 +98,18 @@ namespace Brametra.UI.ConsoleApp
 		{
 			// The buffer is at least 3000 rows by 120 columns, and the render buffer is sized from
 			// it. A progress bar ending at column 35 plus the count text fits within that width.
-			if (Console.BufferHeight < 3000)
+			// Output redirected to a file or pipe has no buffer: the render buffer takes that size.
+			if (!Console.IsOutputRedirected && Console.BufferHeight < 3000)
 			{
 				Console.BufferHeight = 3000;
 			}
 
-			if (Console.BufferWidth < 120)
+			if (!Console.IsOutputRedirected && Console.BufferWidth < 120)
 			{
 				Console.BufferWidth = 120;
 			}
 
-			buffer_ = new RenderBuffer(Console.BufferHeight, Console.BufferWidth);
+			buffer_ = Console.IsOutputRedirected ? new RenderBuffer(3000, 120) : new RenderBuffer(Console.BufferHeight, Console.BufferWidth);
 
 			CommandLineParser parser = new CommandLineParser();
 

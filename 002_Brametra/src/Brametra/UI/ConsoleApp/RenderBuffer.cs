@@ -20,9 +20,12 @@ namespace Brametra.UI.ConsoleApp
         public RenderBuffer(int height, int width)
         {
             // The cursor position is captured once here, so every redraw overwrites the same
-            // region.
-            origCursorLeft = Console.CursorLeft;
-            origCursorTop = Console.CursorTop;
+            // region. Redirected output has no cursor.
+            if (!Console.IsOutputRedirected)
+            {
+                origCursorLeft = Console.CursorLeft;
+                origCursorTop = Console.CursorTop;
+            }
 
             // Cells start as '\0' and not spaces until Clear is called.
             buffer_ = new char[height][];
@@ -115,6 +118,16 @@ namespace Brametra.UI.ConsoleApp
             // Only rows up to the cursor row are drawn, capped at the buffer height; with 10 rows
             // and CursorTop 3, rows 0 to 3 are drawn.
             int rows = CursorTop + 1 <= buffer_.Length ? CursorTop + 1 : buffer_.Length;
+
+            if (Console.IsOutputRedirected)
+            {
+                // No cursor to go back to in a file or pipe: each redraw adds the rows as lines.
+                for (int row = 0; row < rows; row++)
+                {
+                    Console.WriteLine(new string(buffer_[row]).TrimEnd(' ', '\0'));
+                }
+                return;
+            }
 
             StringBuilder text = new StringBuilder();
             for( int row = 0; row < rows; row++)
