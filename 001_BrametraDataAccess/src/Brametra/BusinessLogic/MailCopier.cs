@@ -2342,8 +2342,6 @@ namespace Brametra.BusinessLogic
                     // Bound items whose attachments did not all load are not saved either; they stay
                     // absent from the destination and are retried on a later run.
                     boundItems.Clear();
-                    fpi.ReadItemCount += boundItems.Count;
-                    pi_.TotalItemsReceived += boundItems.Count;
 
                     logger_.LogError(ex);
                 }
